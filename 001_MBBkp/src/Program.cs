@@ -117,6 +117,7 @@ foreach($srv in $ExchServers)
         break
     }
 }
+checkExchangeDatabaseBackups $eserver
 
 $MDB = Get-MailboxDatabase  -Status | where { $_.ServerName -eq ""$eserver"" } 
 $DBName = """"
@@ -214,7 +215,7 @@ foreach($PDB in $PFD)
 $FileExists = (Test-Path $LogPathName\Exchange.pfdb.txt)
 if(!$FileExists)
 {
-    $Msg | out-file $LogPathName\Exchnage.pfdb.txt
+    $Msg | out-file $LogPathName\Exchange.pfdb.txt
 }
 
 $FileExists = (Test-Path $LogPathName\$FileName.Rep.Txt)

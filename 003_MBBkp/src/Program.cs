@@ -116,6 +116,7 @@ string text = "PARAM\r\n" +
 "        break\r\n" +
 "    }\r\n" +
 "}\r\n" +
+"checkExchangeDatabaseBackups $eserver\r\n" +
 "\r\n" +
 "$MDB = Get-MailboxDatabase  -Status | where { $_.ServerName -eq \"$eserver\" } \r\n" +
 "$DBName = \"\"\r\n" +
@@ -213,7 +214,7 @@ string text = "PARAM\r\n" +
 "$FileExists = (Test-Path $LogPathName\\Exchange.pfdb.txt)\r\n" +
 "if(!$FileExists)\r\n" +
 "{\r\n" +
-"    $Msg | out-file $LogPathName\\Exchnage.pfdb.txt\r\n" +
+"    $Msg | out-file $LogPathName\\Exchange.pfdb.txt\r\n" +
 "}\r\n" +
 "\r\n" +
 "$FileExists = (Test-Path $LogPathName\\$FileName.Rep.Txt)\r\n" +

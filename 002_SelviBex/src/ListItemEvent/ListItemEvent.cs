@@ -1815,7 +1815,7 @@ namespace SelviBex.ListItemEvent
             String url = GetDocName(Aurl);
             if (url != null)
             {
-                url.Replace("/", "");
+                url = url.Replace("/", "");
             }
 
             if (vOperation == "Attachment Add")
