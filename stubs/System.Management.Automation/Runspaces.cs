@@ -73,17 +73,15 @@ namespace System.Management.Automation.Runspaces
         public object Value { get; }
     }
 
+    /// <summary>A command given as script text (both programs pass isScript: true).</summary>
     public class Command
     {
         public Command(string command, bool isScript)
         {
             CommandText = command;
-            IsScript = isScript;
         }
 
         public string CommandText { get; }
-
-        public bool IsScript { get; }
 
         public Collection<CommandParameter> Parameters { get; } = new Collection<CommandParameter>();
     }
