@@ -7,6 +7,7 @@ function Get-ExchangeState {
     Get-Content -Raw $env:EXCHANGE_STATE | ConvertFrom-Json
 }
 
+# A database reads as its name in text, as Exchange's objects do.
 function New-ExchangeObject($Properties, [string]$Name) {
     $object = [pscustomobject]$Properties
     if ($Name) {
@@ -42,7 +43,7 @@ function Get-ExchangeServer {
         Name = $env:COMPUTERNAME; Fqdn = [System.Net.Dns]::GetHostByName($env:COMPUTERNAME).HostName
         AdminDisplayVersion = $server.AdminDisplayVersion; ServerRole = $server.ServerRole
         DataPath = $server.DataPath; Domain = $server.Domain
-    }) $env:COMPUTERNAME
+    })
 }
 
 function Get-MailboxDatabase {
@@ -60,7 +61,7 @@ function Get-Mailbox {
     foreach ($db in (Get-ExchangeState).MailboxDatabases) {
         if (-not $Database -or $db.Name -eq $Database) {
             foreach ($mailbox in $db.Mailboxes) {
-                New-ExchangeObject ([ordered]@{ Name = $mailbox; Database = $db.Name }) $mailbox
+                New-ExchangeObject ([ordered]@{ Name = $mailbox; Database = $db.Name })
             }
         }
     }
@@ -88,7 +89,7 @@ function Get-Queue {
     param([string]$Server)
     foreach ($queue in (Get-ExchangeState).Queues) {
         New-ExchangeObject ([ordered]@{
-            Identity = $queue.Identity; DeliveryType = $queue.DeliveryType; MessageCount = [int]$queue.MessageCount
+            DeliveryType = $queue.DeliveryType; MessageCount = [int]$queue.MessageCount
         })
     }
 }
