@@ -44,7 +44,7 @@ $ExchangeVer = """"
 if((Get-PSSnapin | Where-Object { $_.name -eq ""Microsoft.Exchange.Management.Powershell.Admin""})) {
     $ExchangeVer = ""Exchange2007""
     }
-$cpuS = Get-WmiObject -ComputerName localhost Win32_Processor
+$cpuS = @(Get-WmiObject -ComputerName localhost Win32_Processor)[0]
 $FileName = $cpuS.SystemName
 $ExchServerName = $cpuS.SystemName
 
@@ -55,7 +55,7 @@ function checkExchangeDatabaseBackups($strServer){
 	$CheckIncs = $false
 	$CheckDiffs = $false
 	
-	$DatabaseBackupInfo = """"
+	$DatabaseBackupInfo = @()
 
     $FileExists = (Test-Path $LogPathName\$FileName.DBBkp.Txt)
     if(!$FileExists) {
@@ -64,14 +64,14 @@ function checkExchangeDatabaseBackups($strServer){
 	foreach($svr in $Svrs){
 	
 		if($svr.LastFullbackup -eq $null -and $svr.LastIncrementalBackup -eq $null -and $svr.LastDifferentialBackup -eq $null -and $svr.Mounted -eq $true){
-			$DatabaseBackupInfo = ""Exchange Server Mailbox Database: $SVR has NEVER been backed up""
+			$DatabaseBackupInfo += ""Exchange Server Mailbox Database: $SVR has NEVER been backed up""
 		}else{
 		
 			if($svr.LastFullBackup -ne $null){
 				$elapsedTime = New-TimeSpan $($svr.LastFullBackup) $(Get-Date)
 			
 				if($elapsedTime.days -gt 0){
-					$DatabaseBackupInfo = ""Exchange Server Mailbox Database: $SVR was last backed up $elapsedTime.days ago""
+					$DatabaseBackupInfo += ""Exchange Server Mailbox Database: $SVR was last backed up $($elapsedTime.days) days ago""
 				}
 			}
 			if($svr.LastIncrementalBackup -ne $null){
@@ -80,11 +80,11 @@ function checkExchangeDatabaseBackups($strServer){
 					$elapsedTime = New-TimeSpan $($svr.LastIncrementalBackup) $(Get-Date)
 			
 					if($elapsedTime.days -gt 0){
-						$DatabaseBackupInfo = ""Exchange Server Mailbox Database: $SVR last Incremental backup was $elapsedTime.days ago""
+						$DatabaseBackupInfo += ""Exchange Server Mailbox Database: $SVR last Incremental backup was $($elapsedTime.days) days ago""
 					}
 				}
 			}else{
-				$DatabaseBackupInfo = ""Exchange Server Mailbox Database: $SVR No Incremental backup information found""
+				$DatabaseBackupInfo += ""Exchange Server Mailbox Database: $SVR No Incremental backup information found""
 			}
 			if($svr.LastDifferentialBackup -ne $null){
 				
@@ -92,11 +92,11 @@ function checkExchangeDatabaseBackups($strServer){
 					$elapsedTime = New-TimeSpan $($svr.LastDifferentialBackup) $(Get-Date)
 			
 					if($elapsedTime.days -gt 0){
-						$DatabaseBackupInfo = ""Exchange Server Mailbox Database: $SVR last Differential backup was $elapsedTime.days ago""
+						$DatabaseBackupInfo += ""Exchange Server Mailbox Database: $SVR last Differential backup was $($elapsedTime.days) days ago""
 					}
 				}
 			}else{
-				$DatabaseBackupInfo = ""Exchange Server Mailbox Database: $SVR No Differential backup information found""
+				$DatabaseBackupInfo += ""Exchange Server Mailbox Database: $SVR No Differential backup information found""
 			}
 		}
 	}
@@ -292,6 +292,7 @@ if(!$FileExists)
            if($NSMTPQueues.Count -gt 1)
            {
               
+               $t1 = 0
                foreach($mm in $NSMTPQueues)
                {
                  $t1 = $t1 + $mm.MessageCount
@@ -314,6 +315,7 @@ if(!$FileExists)
            }
            if($UrQueues.Count -gt 1)
            {
+               $t2 = 0
                foreach($mm in $UrQueues)
                {
                  $t2 = $t2 + $mm.MessageCount

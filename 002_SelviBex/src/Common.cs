@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.IO;
+using System.Configuration;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.SqlServer.Management.Smo;
@@ -109,7 +110,7 @@ namespace SelviBex
 			
 			if(strDetails=="")
 			{
-				strDetails="'null'";
+				strDetails="null";
 			}
 		
 			Microsoft.SqlServer.Management.Smo.Server lserver = new Microsoft.SqlServer.Management.Smo.Server("sysazo93");
@@ -117,17 +118,31 @@ namespace SelviBex
 				lserver.ConnectionContext.Disconnect();
 			}
 			lserver.ConnectionContext.LoginSecure = false;
-			lserver.ConnectionContext.Login = "sa";
-			lserver.ConnectionContext.Password = "<password>";
+			lserver.ConnectionContext.Login = ConfigurationManager.AppSettings["SelviBex.SqlLogin"];
+			lserver.ConnectionContext.Password = ConfigurationManager.AppSettings["SelviBex.SqlPassword"];
 			lserver.ConnectionContext.Connect();
 
 			Microsoft.SqlServer.Management.Smo.Database db = lserver.Databases["Sysazo_DB"];
 			string Querry;
 			
-			Querry= @"insert into [Sysazo_DB].[dbo].[SP_AUDIT1] select "+ strName +", "+ strURL+", "+ strWho+", "+ strWhen+", "+ strPSiteName+", "+ strPSiteUrl+", "+ strOperation+", "+ strDetails;
-			
-			db.ExecuteWithResults(Querry);
-			lserver.ConnectionContext.Disconnect();
+			Querry= @"insert into [Sysazo_DB].[dbo].[SP_AUDIT1] select @Name, @URL, @Who, @When, @PSiteName, @PSiteUrl, @Operation, @Details";
+			Microsoft.Data.SqlClient.SqlCommand Command = new Microsoft.Data.SqlClient.SqlCommand(Querry, lserver.ConnectionContext.SqlConnectionObject);
+			Command.Parameters.AddWithValue("@Name", strName);
+			Command.Parameters.AddWithValue("@URL", strURL);
+			Command.Parameters.AddWithValue("@Who", strWho);
+			Command.Parameters.AddWithValue("@When", strWhen);
+			Command.Parameters.AddWithValue("@PSiteName", strPSiteName);
+			Command.Parameters.AddWithValue("@PSiteUrl", strPSiteUrl);
+			Command.Parameters.AddWithValue("@Operation", strOperation);
+			Command.Parameters.AddWithValue("@Details", strDetails);
+			try
+			{
+				Command.ExecuteNonQuery();
+			}
+			finally
+			{
+				lserver.ConnectionContext.Disconnect();
+			}
 		}
 		public static string CreateFilePath(string strTime)
 		{

@@ -43,7 +43,7 @@ string text = "PARAM\r\n" +
 "if((Get-PSSnapin | Where-Object { $_.name -eq \"Microsoft.Exchange.Management.Powershell.Admin\"})) {\r\n" +
 "    $ExchangeVer = \"Exchange2007\"\r\n" +
 "    }\r\n" +
-"$cpuS = Get-WmiObject -ComputerName localhost Win32_Processor\r\n" +
+"$cpuS = @(Get-WmiObject -ComputerName localhost Win32_Processor)[0]\r\n" +
 "$FileName = $cpuS.SystemName\r\n" +
 "$ExchServerName = $cpuS.SystemName\r\n" +
 "\r\n" +
@@ -54,7 +54,7 @@ string text = "PARAM\r\n" +
 "	$CheckIncs = $false\r\n" +
 "	$CheckDiffs = $false\r\n" +
 "	\r\n" +
-"	$DatabaseBackupInfo = \"\"\r\n" +
+"	$DatabaseBackupInfo = @()\r\n" +
 "\r\n" +
 "    $FileExists = (Test-Path $LogPathName\\$FileName.DBBkp.Txt)\r\n" +
 "    if(!$FileExists) {\r\n" +
@@ -63,14 +63,14 @@ string text = "PARAM\r\n" +
 "	foreach($svr in $Svrs){\r\n" +
 "	\r\n" +
 "		if($svr.LastFullbackup -eq $null -and $svr.LastIncrementalBackup -eq $null -and $svr.LastDifferentialBackup -eq $null -and $svr.Mounted -eq $true){\r\n" +
-"			$DatabaseBackupInfo = \"Exchange Server Mailbox Database: $SVR has NEVER been backed up\"\r\n" +
+"			$DatabaseBackupInfo += \"Exchange Server Mailbox Database: $SVR has NEVER been backed up\"\r\n" +
 "		}else{\r\n" +
 "		\r\n" +
 "			if($svr.LastFullBackup -ne $null){\r\n" +
 "				$elapsedTime = New-TimeSpan $($svr.LastFullBackup) $(Get-Date)\r\n" +
 "			\r\n" +
 "				if($elapsedTime.days -gt 0){\r\n" +
-"					$DatabaseBackupInfo = \"Exchange Server Mailbox Database: $SVR was last backed up $elapsedTime.days ago\"\r\n" +
+"					$DatabaseBackupInfo += \"Exchange Server Mailbox Database: $SVR was last backed up $($elapsedTime.days) days ago\"\r\n" +
 "				}\r\n" +
 "			}\r\n" +
 "			if($svr.LastIncrementalBackup -ne $null){\r\n" +
@@ -79,11 +79,11 @@ string text = "PARAM\r\n" +
 "					$elapsedTime = New-TimeSpan $($svr.LastIncrementalBackup) $(Get-Date)\r\n" +
 "			\r\n" +
 "					if($elapsedTime.days -gt 0){\r\n" +
-"						$DatabaseBackupInfo = \"Exchange Server Mailbox Database: $SVR last Incremental backup was $elapsedTime.days ago\"\r\n" +
+"						$DatabaseBackupInfo += \"Exchange Server Mailbox Database: $SVR last Incremental backup was $($elapsedTime.days) days ago\"\r\n" +
 "					}\r\n" +
 "				}\r\n" +
 "			}else{\r\n" +
-"				$DatabaseBackupInfo = \"Exchange Server Mailbox Database: $SVR No Incremental backup information found\"\r\n" +
+"				$DatabaseBackupInfo += \"Exchange Server Mailbox Database: $SVR No Incremental backup information found\"\r\n" +
 "			}\r\n" +
 "			if($svr.LastDifferentialBackup -ne $null){\r\n" +
 "				\r\n" +
@@ -91,11 +91,11 @@ string text = "PARAM\r\n" +
 "					$elapsedTime = New-TimeSpan $($svr.LastDifferentialBackup) $(Get-Date)\r\n" +
 "			\r\n" +
 "					if($elapsedTime.days -gt 0){\r\n" +
-"						$DatabaseBackupInfo = \"Exchange Server Mailbox Database: $SVR last Differential backup was $elapsedTime.days ago\"\r\n" +
+"						$DatabaseBackupInfo += \"Exchange Server Mailbox Database: $SVR last Differential backup was $($elapsedTime.days) days ago\"\r\n" +
 "					}\r\n" +
 "				}\r\n" +
 "			}else{\r\n" +
-"				$DatabaseBackupInfo = \"Exchange Server Mailbox Database: $SVR No Differential backup information found\"\r\n" +
+"				$DatabaseBackupInfo += \"Exchange Server Mailbox Database: $SVR No Differential backup information found\"\r\n" +
 "			}\r\n" +
 "		}\r\n" +
 "	}\r\n" +
@@ -291,6 +291,7 @@ string text = "PARAM\r\n" +
 "           if($NSMTPQueues.Count -gt 1)\r\n" +
 "           {\r\n" +
 "              \r\n" +
+"               $t1 = 0\r\n" +
 "               foreach($mm in $NSMTPQueues)\r\n" +
 "               {\r\n" +
 "                 $t1 = $t1 + $mm.MessageCount\r\n" +
@@ -313,6 +314,7 @@ string text = "PARAM\r\n" +
 "           }\r\n" +
 "           if($UrQueues.Count -gt 1)\r\n" +
 "           {\r\n" +
+"               $t2 = 0\r\n" +
 "               foreach($mm in $UrQueues)\r\n" +
 "               {\r\n" +
 "                 $t2 = $t2 + $mm.MessageCount\r\n" +

@@ -60,6 +60,8 @@ namespace Security.Tests
             ProcessStartInfo start = Processes.Mono(Processes.Program(program, "MBBkp.exe"), "");
             start.EnvironmentVariables["windir"] = windir;
             start.EnvironmentVariables["COMPUTERNAME"] = host;
+            // A server with two processors: Win32_Processor answers one object for each.
+            start.EnvironmentVariables["NUMBER_OF_PROCESSORS"] = "2";
             start.EnvironmentVariables["PSModulePath"] = Path.Combine(Processes.Root, "stubs", "Modules");
             start.EnvironmentVariables["EXCHANGE_STATE"] = state;
             return start;

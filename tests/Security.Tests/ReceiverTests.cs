@@ -138,20 +138,21 @@ namespace Security.Tests
         }
 
         [Theory]
-        [InlineData("Site Content and Structure: Copy", "Copied", "[Plan.docx] Copied <SLASH_R><SLASH_N> From: http://sp/team/Shared Documents<SLASH_R><SLASH_N> To: http://sp/team/Archive ")]
-        [InlineData("Site Content and Structure: Move", "Moved", "[Plan.docx] Moved <SLASH_R><SLASH_N> From: ")]
-        public void ItemUpdatingOfSiteContentAndStructure(string name, string operation, string details)
+        [InlineData("Copy", "Copied")]
+        [InlineData("Move", "Moved")]
+        public void ItemUpdatingOfSiteContentAndStructure(string job, string operation)
         {
-            SPItemEventProperties properties = Item(SPEventReceiverType.ItemUpdating, SPBaseType.GenericList, before: null, after: null, name: name);
+            SPItemEventProperties properties = Item(SPEventReceiverType.ItemUpdating, SPBaseType.GenericList, before: null, after: null, name: "Site Content and Structure: " + job);
             properties.BeforeProperties["Status"] = "Started";
-            properties.AfterProperties["Status"] = "Operation to Copy /team/Shared Documents/Plan.docx to /team/Archive succeeded";
+            properties.AfterProperties["Status"] = "Operation to " + job + " /team/Shared Documents/Plan.docx to /team/Archive succeeded";
+            string details = "[Plan.docx] " + operation + " <SLASH_R><SLASH_N> From: http://sp/team/Shared Documents<SLASH_R><SLASH_N> To: http://sp/team/Archive ";
 
             string[] records = Records(() => Receiver<ListItemEvent>().ItemUpdating(properties));
 
             Assert.Single(records);
             Assert.Equal(operation, Tag(records[0], "OPT"));
             Assert.Equal("Site Content and Structure", Tag(records[0], "OBJTYPE"));
-            Assert.StartsWith(details, Tag(records[0], "DETAILS"));
+            Assert.Equal(details, Tag(records[0], "DETAILS"));
         }
 
         [Theory]

@@ -785,7 +785,7 @@ namespace SelviBex.ListItemEvent
             String documentName = "null";
             String vSite_Path = "null";
             String VESCAPEFILALIAS = "null";
-            String show = "'null'";
+            String show = "null";
             String vDetailsValue = "null";
             String vExtension = "";
 
@@ -1066,7 +1066,7 @@ namespace SelviBex.ListItemEvent
                                 int indexx = vFile_Name.LastIndexOf("/");
                                 vFile_Name = vFile_Name.Remove(0, indexx + 1);
 
-                                String siteName = vSite_Path.Replace("http://", "");
+                                String siteName = vSite_Path.Replace("http://", "").Replace("https://", "");
                                 int genericIndex = siteName.IndexOf("/", 0);
                                 if (genericIndex > -1)
                                 {
@@ -1087,11 +1087,11 @@ namespace SelviBex.ListItemEvent
                                 sourceUrl = sourceUrl.Replace("https://", "");
                                 sourceUrl = sourceUrl.Replace("//", "/");
                                 sourceUrl = sourceUrl.Replace("/" + vFile_Name, "");
-                                SiteUrl = "http://" + sourceUrl;
+                                SiteUrl = (flagvalue ? "http://" : "https://") + sourceUrl;
                                 docSource = docSource.Replace(siteName, "");
                                 int urlLength = vSite_Path.Length;
                                 String siteUrls = vSite_Path;
-                                if (vSite_Path.LastIndexOf("/") == vSite_Path.Length)
+                                if (vSite_Path.LastIndexOf("/") == vSite_Path.Length - 1)
                                 {
                                     siteUrls = siteUrls.Substring(0, urlLength - 1);
                                 }
@@ -1103,7 +1103,7 @@ namespace SelviBex.ListItemEvent
                         }
                         else if (vItem_Name == "Site Content and Structure: Move")
                         {
-                            if (listArr.Contains("Operation to Copy"))
+                            if (listArr.Contains("Operation to Move"))
                             {
                                 String webapp = vSite_Path;
 
@@ -1152,14 +1152,14 @@ namespace SelviBex.ListItemEvent
                                 
                                 if (docpath.IndexOf("/") == 0)
                                 {
-                                    SiteUrl = vSite_Path + docpath;
+                                    SiteUrl = webapp + docpath;
                                 }
                                 else
                                 {
                                     SiteUrl = vSite_Path + "/" + docpath;
                                 }
                                 SiteUrl = SiteUrl.Replace("/" + vFile_Name, "");
-                                String siteName = vSite_Path.Replace("http://", "");
+                                String siteName = vSite_Path.Replace("http://", "").Replace("https://", "");
                                 int genericIndex = siteName.IndexOf("/", 0);
                                 if (genericIndex > -1)
                                 {
@@ -1169,7 +1169,7 @@ namespace SelviBex.ListItemEvent
                                 docSource = docSource.Replace(siteName, "");
                                 int urlLength = vSite_Path.Length;
                                 String siteUrls = vSite_Path;
-                                if (vSite_Path.LastIndexOf("/") == vSite_Path.Length)
+                                if (vSite_Path.LastIndexOf("/") == vSite_Path.Length - 1)
                                 {
                                     siteUrls = siteUrls.Substring(0, urlLength - 1);
                                 }
@@ -1838,7 +1838,7 @@ namespace SelviBex.ListItemEvent
             {
                 if (vFile_Name == "")
                 {
-                    int docsindex = Burl.LastIndexOf("\\");
+                    int docsindex = Burl.LastIndexOf("/");
                     vFile_Name = Burl.Remove(0, docsindex + 1);                    
                     vItemUrl = vSite_Path + vFile_Name;
                 }

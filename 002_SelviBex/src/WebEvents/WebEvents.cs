@@ -16,7 +16,7 @@ namespace SelviBex.WebEvents
   
     public class WebEvents : SPWebEventReceiver
     {
-        static string st = "";
+        string st = "";
        
         HttpContext hContext;
         
@@ -274,7 +274,7 @@ namespace SelviBex.WebEvents
                 opType = "Moved";
                 objName = "Site Content and Structure";
                 serverName = "[" + strSiteCollection + "] Moved<SLASH_R><SLASH_N> From: " + strUrl + "<SLASH_R><SLASH_N> To: " + moveURLAdd;
-                isChange = strUrl;
+                isChange = "'" + strUrl + "'";
                 strUrl = moveURLAdd;
             }
             else if (opType == "SiteDeleting")

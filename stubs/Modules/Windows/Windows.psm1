@@ -21,7 +21,8 @@ function Add-PSSnapin {
 function Get-WmiObject {
     param([Parameter(Position = 0)][string]$Class, [string]$ComputerName, [string]$Filter)
     switch ($Class) {
-        'Win32_Processor' { [pscustomobject]@{ SystemName = $env:COMPUTERNAME } }
+        # One object a processor, as many as Windows' NUMBER_OF_PROCESSORS says (one when it is unset).
+        'Win32_Processor' { 1..[Math]::Max(1, [int]$env:NUMBER_OF_PROCESSORS) | ForEach-Object { [pscustomobject]@{ SystemName = $env:COMPUTERNAME } } }
         'Win32_OperatingSystem' { [pscustomobject]@{ CSName = $env:COMPUTERNAME } }
         'Win32_LogicalDisk' {
             if ($Filter -match "DeviceID = '(\w):'") {
