@@ -24,7 +24,7 @@ namespace MBBkp
 // end and marks that a run finished. Disk size is divided by 1073741824 (2^30) to get GB, e.g.
 // 536870912000 bytes gives 500. EDB length is divided by 1024KB (1048576) to get MB, e.g.
 // 2147483648 bytes gives 2048.
-string text = "PARAM\r\n" +
+string script = "PARAM\r\n" +
 "(\r\n" +
 "	[PARAMETER(Mandatory=$TRUE)]\r\n" +
 "	$LogPathName\r\n" +
@@ -386,7 +386,7 @@ string text = "PARAM\r\n" +
                 // isScript makes the whole text parse as one script, so its PARAM block binds the
                 // LogPathName parameter added below. The same Command object is reused for every
                 // run.
-                var command = new Command(text, isScript: true);
+                var command = new Command(script, isScript: true);
                 // One runspace lives for the whole process, so snap-ins stay loaded between runs.
                 // The script's Get-PSSnapin checks keep a second Add-PSSnapin in the same runspace
                 // from being attempted.
@@ -394,37 +394,37 @@ string text = "PARAM\r\n" +
                 runspace.Open();
                 // Counts polls, not script runs. It grows by one per loop pass whether or not the
                 // script ran.
-                uint num = 0u;
-                string text2 = Environment.GetEnvironmentVariable("windir");
+                uint polls = 0;
+                string reportFolder = Environment.GetEnvironmentVariable("windir");
                 // The uninstall marker lives in a separate folder from the start marker and
                 // reports, so clearing the report folder does not stop the loop.
-                string logPath1 = text2;
-                logPath1 += "\\LP_LA\\unins.dat";
+                string uninstallMarker = reportFolder;
+                uninstallMarker += "\\LP_LA\\unins.dat";
                 // This folder is both where the start marker is looked for and the LogPathName
                 // passed to the script, so the reports land beside the marker.
-                text2 += "\\lpaexch";
-                string logPath2 = text2;
-                logPath2 += "\\StartExchCol.dat";
+                reportFolder += "\\lpaexch";
+                string triggerFile = reportFolder;
+                triggerFile += "\\StartExchCol.dat";
                 while (true)
                 {
-                    if (System.IO.File.Exists(logPath2))
+                    if (System.IO.File.Exists(triggerFile))
                     {
                         // Waits 3 s after first seeing the marker before acting on it. The script
                         // still runs even if the marker disappeared during that wait.
                         System.Threading.Thread.Sleep(3000);
-                        if (System.IO.File.Exists(logPath2))
+                        if (System.IO.File.Exists(triggerFile))
                         {
                             // The marker is removed before the run, so one marker triggers exactly
                             // one run. A marker created while the script is running starts another
                             // run on a later poll.
-                            System.IO.File.Delete(logPath2);
+                            System.IO.File.Delete(triggerFile);
                         }
                         // A fresh pipeline is needed per run because a PowerShell pipeline can be
                         // invoked only once.
                         var pipeline = runspace.CreatePipeline();
                         // Added per run and removed afterwards, so the Parameters collection never
                         // holds two LogPathName entries on the reused command.
-                        command.Parameters.Add(new CommandParameter("LogPathName", text2));
+                        command.Parameters.Add(new CommandParameter("LogPathName", reportFolder));
                         pipeline.Commands.Add(command);
                         // Runs synchronously on this thread, so polling pauses for the length of
                         // the script.
@@ -441,11 +441,11 @@ string text = "PARAM\r\n" +
                         GC.Collect();
                     }
                     // Incremented before the exit check, so the loop ends on pass 1001.
-                    num += 1u;
+                    polls++;
                     // Either stop condition ends the loop: the uninstall marker exists, or the
                     // poll count passes 1000. With the 2 s sleep, that budget is roughly 1000 × 2
                     // s = 2000 s (about 33 minutes), plus any 3 s waits and script run time.
-                    if (System.IO.File.Exists(logPath1) || num > 1000)
+                    if (System.IO.File.Exists(uninstallMarker) || polls > 1000)
                     {
                         break;
                     }
@@ -458,9 +458,9 @@ string text = "PARAM\r\n" +
                 runspace.Close();
                 // Removes a marker left over from the last poll interval, so it does not trigger a
                 // run the next time the program starts.
-                if (System.IO.File.Exists(logPath2))
+                if (System.IO.File.Exists(triggerFile))
                 {
-                    System.IO.File.Delete(logPath2);
+                    System.IO.File.Delete(triggerFile);
                 }
             }
             catch (Exception ex)
@@ -468,8 +468,7 @@ string text = "PARAM\r\n" +
                 // Any failure, including one thrown by the script pipeline, ends polling. The full
                 // exception text is shown in a modal box, which blocks process exit until it is
                 // dismissed.
-                string text3 = ex.ToString();
-                MessageBox.Show(text3);
+                MessageBox.Show(ex.ToString());
             }
         }
     }
