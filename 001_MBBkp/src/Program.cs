@@ -348,21 +348,21 @@ if(!$FileExists)
 				int i = 0;
 				// If windir is unset, C# concatenation treats null as empty. Both paths then
 				// become rooted at the current drive, for example \lpaexch\StartExchCol.dat.
-				string filedeliveryvalue = Environment.GetEnvironmentVariable("windir");
-				string toDeleteFile = filedeliveryvalue;
+				string reportFolder = Environment.GetEnvironmentVariable("windir");
+				string uninstallMarker = reportFolder;
 				// The presence of this file, checked after each poll, stops the agent.
-				toDeleteFile = toDeleteFile + @"\LP_LA\unins.dat";
+				uninstallMarker = uninstallMarker + @"\LP_LA\unins.dat";
 				
 				// The trigger file and the report folder are the same directory, so the script's
 				// output lands beside the trigger it watches.
-				filedeliveryvalue = filedeliveryvalue + @"\lpaexch";
-				string filesavevalue = filedeliveryvalue;
+				reportFolder = reportFolder + @"\lpaexch";
+				string triggerFile = reportFolder;
 				// This is the trigger file; its contents are never read.
-				filesavevalue = filesavevalue + @"\" + "StartExchCol.dat";
+				triggerFile = triggerFile + @"\" + "StartExchCol.dat";
 				
 				while(true)
 				{
-					if(File.Exists(filesavevalue))
+					if(File.Exists(triggerFile))
 					{
 						// Waiting 3 seconds before deleting gives whoever created the trigger time
 						// to finish with it. Deleting it before the run means a trigger written
@@ -370,9 +370,9 @@ if(!$FileExists)
 						Thread.Sleep(3000);
 						// This rechecks because the file may have gone during the wait. The
 						// trigger is consumed even when the script later fails.
-						if(File.Exists(filesavevalue))
+						if(File.Exists(triggerFile))
 						{
-							File.Delete(filesavevalue);
+							File.Delete(triggerFile);
 						}
 						
 						// A pipeline can be invoked only once, so each trigger gets a fresh one
@@ -384,7 +384,7 @@ if(!$FileExists)
 						// LogPathName bindings, and index 0 holds only while this is the single
 						// parameter. If Invoke throws, the removal never runs, and control leaves
 						// the loop through the outer catch.
-						cmd.Parameters.Add(new CommandParameter("LogPathName", filedeliveryvalue));
+						cmd.Parameters.Add(new CommandParameter("LogPathName", reportFolder));
 
 						pipeline.Commands.Add(cmd);
 						
@@ -408,7 +408,7 @@ if(!$FileExists)
 					// i counts every poll, whether or not a run happened. At 2 seconds per idle
 					// poll, 1000 polls is about 2000 seconds, roughly 33 minutes, plus any run
 					// time. The loop ends sooner when the uninstall marker appears.
-					if (File.Exists(toDeleteFile) || i > 1000)
+					if (File.Exists(uninstallMarker) || i > 1000)
 					{
 						break;
 					}
@@ -422,19 +422,18 @@ if(!$FileExists)
 
 				// This removes any trigger left after exit so it does not fire a run as soon as
 				// the agent next starts.
-				if(File.Exists(filesavevalue))
+				if(File.Exists(triggerFile))
 				{
-					File.Delete(filesavevalue);
+					File.Delete(triggerFile);
 				}
 
 			}
 			catch(Exception ex)
 			{
-				string s = ex.ToString();
 				// Every failure, including a failure to load PowerShell or Exchange, ends the
 				// agent with a message box. That box needs an interactive desktop to be seen or
 				// dismissed.
-				MessageBox.Show(s);
+				MessageBox.Show(ex.ToString());
 			}
 		}
 	}
