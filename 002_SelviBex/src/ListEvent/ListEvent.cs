@@ -14,7 +14,7 @@ namespace SelviBex.ListEvent
 {  
     public class ListEvent : SPListEventReceiver// For IT0 logging
     {
-        static string st = "";
+        static string clientIP = "";
        
         HttpContext hContext;
        
@@ -39,7 +39,7 @@ namespace SelviBex.ListEvent
            try
            {
                // Getting Client IP via HttpContext
-               st = hContext.Request.UserHostAddress;
+               clientIP = hContext.Request.UserHostAddress;
            }
            catch (Exception)
            { }
@@ -57,7 +57,7 @@ namespace SelviBex.ListEvent
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -73,7 +73,7 @@ namespace SelviBex.ListEvent
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -86,7 +86,7 @@ namespace SelviBex.ListEvent
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -98,7 +98,7 @@ namespace SelviBex.ListEvent
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -138,7 +138,7 @@ namespace SelviBex.ListEvent
             
             string strURL = "";
             string strSiteName = "";
-            string sServerName = "";
+            string strDetails = "";
             string strObjectName = "";
 
             strTime = Common.GetTime();
@@ -183,7 +183,7 @@ namespace SelviBex.ListEvent
             {
             }
 
-            sServerName = fieldName;
+            strDetails = fieldName;
 
             if (properties.List.BaseType == SPBaseType.DocumentLibrary)
             {
@@ -191,13 +191,13 @@ namespace SelviBex.ListEvent
                 {
                     strOpType = "Column Added";
                     strObjectName = "Document Library";
-                    sServerName = "[" + strListTitel + " Document Library] Column Added: " + fieldName;
+                    strDetails = "[" + strListTitel + " Document Library] Column Added: " + fieldName;
                 }
                 else
                 {
                     strOpType = "Column Deleted";
                     strObjectName = "Document Library";
-                    sServerName = "[" + strListTitel + " Document Library] Column Deleted: " + fieldName;
+                    strDetails = "[" + strListTitel + " Document Library] Column Deleted: " + fieldName;
                 }
             }
             else
@@ -206,13 +206,13 @@ namespace SelviBex.ListEvent
                 {
                     strOpType = "Column Added";
                     strObjectName = "List";
-                    sServerName = "[" + strListTitel + " List] Column Added: " + fieldName;
+                    strDetails = "[" + strListTitel + " List] Column Added: " + fieldName;
                 }
                 else
                 {
                     strOpType = "Column Deleted";
                     strObjectName = "List";
-                    sServerName = "[" + strListTitel + " List] Column Deleted: " + fieldName;
+                    strDetails = "[" + strListTitel + " List] Column Deleted: " + fieldName;
                 }
             }
 
@@ -220,10 +220,10 @@ namespace SelviBex.ListEvent
             strOpType = "'" + strOpType + "'";
             strUserCtx = "'" + strUserCtx + "'";
             strURL = "'" + strURL + "'";
-            sServerName = "'" + sServerName + "'";
+            strDetails = "'" + strDetails + "'";
             strObjectName = "'" + strObjectName + "'";
 
-            Common.AddDataInTableSP_AUDIT0(strListTitel, "", "", "", strUserCtx, strTime, strSiteName, strURL, strOpType, strObjectName, sServerName,"'null'");
+            Common.AddDataInTableSP_AUDIT0(strListTitel, "", "", "", strUserCtx, strTime, strSiteName, strURL, strOpType, strObjectName, strDetails,"'null'");
         }
 
         private void LogListProperties(SPListEventProperties properties)
@@ -235,7 +235,7 @@ namespace SelviBex.ListEvent
             
             string strURL = "";
             string strSiteName = "";
-            string sServerName = "";
+            string strDetails = "";
             string strObjectName = "";
             string listTitle = "";
 
@@ -292,13 +292,13 @@ namespace SelviBex.ListEvent
                             {
                                 strOpType = "Restored from Recyle Bin";
                                 strObjectName = "Document Library";
-                                sServerName = "[Document Library] Restored from: Recyle bin";
+                                strDetails = "[Document Library] Restored from: Recyle bin";
                             }
                             else
                             {
                                 strOpType = "Added";
                                 strObjectName = "Document Library";
-                                sServerName = "[Document Library] Added: " + listTitle;
+                                strDetails = "[Document Library] Added: " + listTitle;
                             }
                         }
                         else
@@ -307,13 +307,13 @@ namespace SelviBex.ListEvent
                             {
                                 strOpType = "Restored from Recyle Bin";
                                 strObjectName = "List";
-                                sServerName = "[List] Restored from: Recyle bin";
+                                strDetails = "[List] Restored from: Recyle bin";
                             }
                             else
                             {
                                 strOpType = "Added";
                                 strObjectName = "List";
-                                sServerName = "[List] Added: " + listTitle;
+                                strDetails = "[List] Added: " + listTitle;
                             }
                         }
                     }
@@ -323,13 +323,13 @@ namespace SelviBex.ListEvent
                         {
                             strOpType = "Deleted";
                             strObjectName = "Document Library";
-                            sServerName = "[Document Library] Deleted: " + listTitle;
+                            strDetails = "[Document Library] Deleted: " + listTitle;
                         }
                         else
                         {
                             strOpType = "Deleted";
                             strObjectName = "List";
-                            sServerName = "[List] Deleted: " + listTitle;
+                            strDetails = "[List] Deleted: " + listTitle;
                         }
                     }
                 }
@@ -339,9 +339,9 @@ namespace SelviBex.ListEvent
                 strOpType = "'" + strOpType + "'";
                 strUserCtx = "'" + strUserCtx + "'";
                 strURL = "'" + strURL + "'";
-                sServerName = "'" + sServerName + "'";
+                strDetails = "'" + strDetails + "'";
                 strObjectName = "'" + strObjectName + "'";
-                Common.AddDataInTableSP_AUDIT0(listTitle, "", "", "", strUserCtx, strTime, strSiteName, strURL, strOpType, strObjectName, sServerName, "'null'");
+                Common.AddDataInTableSP_AUDIT0(listTitle, "", "", "", strUserCtx, strTime, strSiteName, strURL, strOpType, strObjectName, strDetails, "'null'");
                  
             }
                

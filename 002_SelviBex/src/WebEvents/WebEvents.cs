@@ -16,7 +16,7 @@ namespace SelviBex.WebEvents
   
     public class WebEvents : SPWebEventReceiver
     {
-        string st = "";
+        string clientIP = "";
        
         HttpContext hContext;
         
@@ -35,7 +35,7 @@ namespace SelviBex.WebEvents
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -47,7 +47,7 @@ namespace SelviBex.WebEvents
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -60,7 +60,7 @@ namespace SelviBex.WebEvents
               try
               {
                   // Getting Client IP via HttpContext
-                  st = hContext.Request.UserHostAddress;
+                  clientIP = hContext.Request.UserHostAddress;
               }
               catch (Exception)
               { }
@@ -73,7 +73,7 @@ namespace SelviBex.WebEvents
             try
             {
                 // Getting Client IP via HttpContext
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception)
             { }
@@ -118,7 +118,7 @@ namespace SelviBex.WebEvents
             string strSiteCollection = "null";
             string strSiteCollectionUrl = "null";
             string changedTime = "";
-            string serverName = "null";
+            string details = "null";
             string objName = "";
             string isChange = "'null'";
 
@@ -261,19 +261,19 @@ namespace SelviBex.WebEvents
             {
                 opType = "Created";
                 objName = "Site";
-                serverName = "[Site] Created: " + strSiteCollection;
+                details = "[Site] Created: " + strSiteCollection;
             }
             else if (opType == "WebDeleting")
             {
                 opType = "Deleted";
                 objName = "Site";
-                serverName = "[Site] Deleted: " + strSiteCollection;
+                details = "[Site] Deleted: " + strSiteCollection;
             }
             else if (opType == "WebMoving")
             {
                 opType = "Moved";
                 objName = "Site Content and Structure";
-                serverName = "[" + strSiteCollection + "] Moved<SLASH_R><SLASH_N> From: " + strUrl + "<SLASH_R><SLASH_N> To: " + moveURLAdd;
+                details = "[" + strSiteCollection + "] Moved<SLASH_R><SLASH_N> From: " + strUrl + "<SLASH_R><SLASH_N> To: " + moveURLAdd;
                 isChange = "'" + strUrl + "'";
                 strUrl = moveURLAdd;
             }
@@ -281,7 +281,7 @@ namespace SelviBex.WebEvents
             {
                 opType = "Deleted";
                 objName = "Site Collection";
-                serverName = "[Site Collection] Deleted: " + strSiteCollection;
+                details = "[Site Collection] Deleted: " + strSiteCollection;
             }
 
 
@@ -299,12 +299,12 @@ namespace SelviBex.WebEvents
             }
 
             
-            serverName = "'" + serverName + "'";
+            details = "'" + details + "'";
             objName = "'" + objName + "'";
 
             // Sending logging values to data base.
 
-            Common.AddDataInTableSP_AUDIT0(strSiteCollection, strUrl, "", "", UserName, changedTime, strSiteName, strSiteCollectionUrl, opType, objName, serverName, isChange);
+            Common.AddDataInTableSP_AUDIT0(strSiteCollection, strUrl, "", "", UserName, changedTime, strSiteName, strSiteCollectionUrl, opType, objName, details, isChange);
 
         }
 
@@ -489,7 +489,7 @@ namespace SelviBex.WebEvents
                 Common.WriteStringToFIleWithTag(logStream, "SURL", sitecolUrl);
             }
             Common.WriteStringToFIleWithTag(logStream, "DETAILS", moveURLAdd);
-            Common.WriteStringToFIleWithTag(logStream, "IP", st);
+            Common.WriteStringToFIleWithTag(logStream, "IP", clientIP);
             logStream.Close();
         }
 
