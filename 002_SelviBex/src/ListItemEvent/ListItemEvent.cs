@@ -14,7 +14,7 @@ namespace SelviBex.ListItemEvent
     public class ListItemEvent : SPItemEventReceiver
     {
         private HttpContext hContext = null;
-        private static String st = "";
+        private static String clientIP = "";
 
         public ListItemEvent()
         {
@@ -24,10 +24,10 @@ namespace SelviBex.ListItemEvent
         }
         public override void ItemAdding(SPItemEventProperties properties)
         {
-            st = "";
+            clientIP = "";
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -39,57 +39,57 @@ namespace SelviBex.ListItemEvent
         {
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
             }
-            IEnumerator eBefore = properties.AfterProperties.GetEnumerator();
+            IEnumerator eAfter = properties.AfterProperties.GetEnumerator();
             ArrayList listPr = new ArrayList();
             ArrayList listProperties = new ArrayList();
             ArrayList oldVal = new ArrayList();
             bool haverestore = false;
             bool haveDocstore = false;
-            while (eBefore.MoveNext())
+            while (eAfter.MoveNext())
             {
-                DictionaryEntry entryBefore = (DictionaryEntry)eBefore.Current;
-                if (entryBefore.Key.ToString().Contains("vti"))
+                DictionaryEntry entryAfter = (DictionaryEntry)eAfter.Current;
+                if (entryAfter.Key.ToString().Contains("vti"))
                 {
-                    if (entryBefore.Key.ToString() == "vti_sourcecontrolversion")
+                    if (entryAfter.Key.ToString() == "vti_sourcecontrolversion")
                     {
                         haverestore = true;
                         
-                            if (entryBefore.Value.ToString() != "")
+                            if (entryAfter.Value.ToString() != "")
                             {
-                                listPr.Add(entryBefore.Value.ToString());
-                                listProperties.Add(entryBefore.Key.ToString());
+                                listPr.Add(entryAfter.Value.ToString());
+                                listProperties.Add(entryAfter.Key.ToString());
                             }
                     }
-                    else if (entryBefore.Key.ToString() == "vti_docstoreversion")
+                    else if (entryAfter.Key.ToString() == "vti_docstoreversion")
                     {
                         haveDocstore = true;
-                        if (entryBefore.Value.ToString() != "")
+                        if (entryAfter.Value.ToString() != "")
                         {
-                            listPr.Add(entryBefore.Value.ToString());
-                            listProperties.Add(entryBefore.Key.ToString());
+                            listPr.Add(entryAfter.Value.ToString());
+                            listProperties.Add(entryAfter.Key.ToString());
                         }
                     }
-                    else if (entryBefore.Key.ToString() == "vti_title")
+                    else if (entryAfter.Key.ToString() == "vti_title")
                     {
-                        if (entryBefore.Value.ToString() != "")
+                        if (entryAfter.Value.ToString() != "")
                         {
-                            listPr.Add(entryBefore.Value.ToString());
-                            listProperties.Add(entryBefore.Key.ToString());
+                            listPr.Add(entryAfter.Value.ToString());
+                            listProperties.Add(entryAfter.Key.ToString());
                         }
                     }
                 }
                 else
                 {
                     
-                        if (!entryBefore.Key.ToString().Contains("wic") && !entryBefore.Key.ToString().Contains("ContentTypeId") && entryBefore.Value.ToString() != "")
+                        if (!entryAfter.Key.ToString().Contains("wic") && !entryAfter.Key.ToString().Contains("ContentTypeId") && entryAfter.Value.ToString() != "")
                         {
-                            listPr.Add(entryBefore.Value.ToString());
-                            listProperties.Add(entryBefore.Key.ToString());
+                            listPr.Add(entryAfter.Value.ToString());
+                            listProperties.Add(entryAfter.Key.ToString());
 
                         }
                     
@@ -116,21 +116,21 @@ namespace SelviBex.ListItemEvent
                     for (int i = 0; i < listProperties.Count; i++)
                     {
                         String pro = listProperties[i].ToString();
-                        IEnumerator eAfter = properties.BeforeProperties.GetEnumerator();
-                        int valh = 0;
-                        while (eAfter.MoveNext())
+                        IEnumerator eBefore = properties.BeforeProperties.GetEnumerator();
+                        int found = 0;
+                        while (eBefore.MoveNext())
                         {
-                            DictionaryEntry entryAfter = (DictionaryEntry)eAfter.Current;
-                            String vallu = entryAfter.Key.ToString();
+                            DictionaryEntry entryBefore = (DictionaryEntry)eBefore.Current;
+                            String key = entryBefore.Key.ToString();
 
-                            if (pro == vallu)
+                            if (pro == key)
                             {
-                                oldVal.Add(entryAfter.Value.ToString());
-                                valh = 1;
+                                oldVal.Add(entryBefore.Value.ToString());
+                                found = 1;
                             }
                             haveDocstore = true;
                         }
-                        if (valh == 0)
+                        if (found == 0)
                         {
                             oldVal.Add("\"\"");
                         }
@@ -192,7 +192,7 @@ namespace SelviBex.ListItemEvent
         {
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -203,7 +203,7 @@ namespace SelviBex.ListItemEvent
         {           
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -214,7 +214,7 @@ namespace SelviBex.ListItemEvent
         {
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -225,7 +225,7 @@ namespace SelviBex.ListItemEvent
         {
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -236,7 +236,7 @@ namespace SelviBex.ListItemEvent
         {
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -248,7 +248,7 @@ namespace SelviBex.ListItemEvent
             
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -260,7 +260,7 @@ namespace SelviBex.ListItemEvent
             
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -271,7 +271,7 @@ namespace SelviBex.ListItemEvent
         {
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -327,7 +327,7 @@ namespace SelviBex.ListItemEvent
             
             try
             {
-                st = hContext.Request.UserHostAddress;
+                clientIP = hContext.Request.UserHostAddress;
             }
             catch (Exception ex)
             {
@@ -385,8 +385,8 @@ namespace SelviBex.ListItemEvent
 
         public override void ItemFileMoved(SPItemEventProperties properties)
         {
-            String str2 = getData(properties.AfterUrl.ToString());
-            String str = getData(properties.BeforeUrl.ToString());
+            String str2 = GetFileName(properties.AfterUrl.ToString());
+            String str = GetFileName(properties.BeforeUrl.ToString());
             if (str2 == str)
             {
                 LogListEvent(properties);
@@ -412,7 +412,7 @@ namespace SelviBex.ListItemEvent
             return "'" + (value == null ? "" : value.Replace("'", "''")) + "'";
         }
 
-        private String getData(String str)
+        private String GetFileName(String str)
         {
             int lastIndex = str.LastIndexOf("/");
             String lastString = str.Remove(0, lastIndex + 1);
@@ -436,16 +436,16 @@ namespace SelviBex.ListItemEvent
 
         private void LogListEventRenameData(SPItemEventProperties properties)
         {
-            String vEscapeVolume = "null";
+            String vPermName = "null";
             String vFile_Name = "null";
             String vListPath = "null";
             String UserName = "null";
             String datetimestar = "";
             String vEscapeSite_Name = "null";
-            String vVolume_name = "null";
+            String vUserGroupName = "null";
             String documentName = "null";
             String vSite_Path = "null";
-            String VESCAPEFILALIAS = "null";
+            String listTitle = "null";
             String DocName = "";
             String Docpath = "";
             String vOperation = "null";
@@ -464,7 +464,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                VESCAPEFILALIAS = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
 
             }
             catch (Exception ex)
@@ -501,14 +501,14 @@ namespace SelviBex.ListItemEvent
             }
             try
             {
-                IEnumerator eBefore = properties.AfterProperties.GetEnumerator();
-                while (eBefore.MoveNext())
+                IEnumerator eAfter = properties.AfterProperties.GetEnumerator();
+                while (eAfter.MoveNext())
                 {
-                    DictionaryEntry entryBefore = (DictionaryEntry)eBefore.Current;
-                    if (entryBefore.Key.ToString() == "Title")
+                    DictionaryEntry entryAfter = (DictionaryEntry)eAfter.Current;
+                    if (entryAfter.Key.ToString() == "Title")
                     {
 
-                        documentName = entryBefore.Value.ToString();
+                        documentName = entryAfter.Value.ToString();
                         break;
                     }
 
@@ -579,7 +579,7 @@ namespace SelviBex.ListItemEvent
                         }
 
                     }
-                    vListPath = vSite_Path + "/" + VESCAPEFILALIAS;
+                    vListPath = vSite_Path + "/" + listTitle;
 
                 }
             }
@@ -587,9 +587,9 @@ namespace SelviBex.ListItemEvent
             {
                 vOperation = "Updated";
                 vExtension = "List Item";
-                DocName = VESCAPEFILALIAS + "/" + documentName;
+                DocName = listTitle + "/" + documentName;
                 vFile_Name = documentName;
-                vListPath = vSite_Path + "/" + VESCAPEFILALIAS;
+                vListPath = vSite_Path + "/" + listTitle;
                 Details = "[List Item] Updated: " + vFile_Name;
             }
 
@@ -602,7 +602,7 @@ namespace SelviBex.ListItemEvent
                 Details = Quote(Details);
             }
             vSite_Path = Quote(vSite_Path);
-            Common.AddDataInTableSP_AUDIT0(vFile_Name, vListPath, vEscapeVolume, vVolume_name, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, Details, "'null'");
+            Common.AddDataInTableSP_AUDIT0(vFile_Name, vListPath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, Details, "'null'");
         }
 
         private void LogListEventRenameProperties(SPItemEventProperties properties)
@@ -613,7 +613,7 @@ namespace SelviBex.ListItemEvent
             String webName = "";
             String webURL = "";
             String strOperation = "";
-            String HashPath = "";
+            String listTitle = "";
             String DocumentName = "";
             CultureInfo.CurrentCulture.ClearCachedData();
             string vYear = System.DateTime.Now.Year.ToString();
@@ -682,7 +682,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                HashPath = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
             }
             catch (Exception ex)
             {
@@ -700,14 +700,14 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                IEnumerator eBefore = properties.AfterProperties.GetEnumerator();
-                while (eBefore.MoveNext())
+                IEnumerator eAfter = properties.AfterProperties.GetEnumerator();
+                while (eAfter.MoveNext())
                 {
-                    DictionaryEntry entryBefore = (DictionaryEntry)eBefore.Current;
-                    if (entryBefore.Key.ToString() == "Title")
+                    DictionaryEntry entryAfter = (DictionaryEntry)eAfter.Current;
+                    if (entryAfter.Key.ToString() == "Title")
                     {
 
-                        DocumentName = entryBefore.Value.ToString();
+                        DocumentName = entryAfter.Value.ToString();
                         break;
                     }
 
@@ -761,7 +761,7 @@ namespace SelviBex.ListItemEvent
             else
             {
                 Common.WriteStringToFIleWithTag(fileStream, "OPT", "Listitem Updated");
-                DocName = HashPath + "/" + DocumentName;
+                DocName = listTitle + "/" + DocumentName;
                 Common.WriteStringToFIleWithTag(fileStream, "BURL", DocName);
                 Common.WriteStringToFIleWithTag(fileStream, "AURL", Docpath);
             }
@@ -770,22 +770,22 @@ namespace SelviBex.ListItemEvent
             Common.WriteStringToFIleWithTag(fileStream, "SITENAME", webName);
             Common.WriteStringToFIleWithTag(fileStream, "SURL", webURL);
             Common.WriteStringToFIleWithTag(fileStream, "DETAILS", Details);
-            Common.WriteStringToFIleWithTag(fileStream, "IP", st);
+            Common.WriteStringToFIleWithTag(fileStream, "IP", clientIP);
             fileStream.Close();
         }
 
-        private void logCopyUpdate(SPItemEventProperties properties, String listArr, String listArr2, String listArr3)
+        private void logCopyUpdate(SPItemEventProperties properties, String newValue, String oldValue, String column)
         {
             String vFile_Name = "null";
-            String vComputer_Name = "null";
-            String vRemote_Site_Machine = "null";
+            String vPermName = "null";
+            String vUserGroupName = "null";
             String UserName = "null";
             String datetimestar = "";
             String vEscapeSite_Name = "null";
             String documentName = "null";
             String vSite_Path = "null";
-            String VESCAPEFILALIAS = "null";
-            String show = "null";
+            String listTitle = "null";
+            String SiteUrl = "null";
             String vDetailsValue = "null";
             String vExtension = "";
 
@@ -846,7 +846,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                VESCAPEFILALIAS = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
             }
             catch (Exception ex)
             {
@@ -865,10 +865,10 @@ namespace SelviBex.ListItemEvent
             
             if (properties.ListItem.FileSystemObjectType.ToString() == "File")
             {
-                if (listArr3 == "_CopySource")
+                if (column == "_CopySource")
                 {
                     vFile_Name = vItem_Name;
-                    listArr = listArr.Replace("/" + vFile_Name, "");
+                    newValue = newValue.Replace("/" + vFile_Name, "");
                     String files = Aurl.Replace("/" + vFile_Name, "");
                     vDetailsValue = "[Document] Copy Updated: " + vFile_Name;
                     vOperation = "Copy Updated";
@@ -897,29 +897,29 @@ namespace SelviBex.ListItemEvent
 
             vSite_Path = Quote(vSite_Path);
             vExtension = Quote(vExtension);
-            show = "'" + show + "'";
+            SiteUrl = "'" + SiteUrl + "'";
             if (vFile_Name != "null")
             {
-                Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, show);
+                Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, SiteUrl);
             }
         }
 
-        private void LogListUpdateProperties(SPItemEventProperties properties, String listArr, String listArr2,String listArr3)
+        private void LogListUpdateProperties(SPItemEventProperties properties, String newValue, String oldValue,String column)
         {
 
             String vFile_Name = "null";
-            String vComputer_Name = "null";
-            String vRemote_Site_Machine = "null";
+            String vPermName = "null";
+            String vUserGroupName = "null";
             String UserName = "null";
             String datetimestar = "";
             String vEscapeSite_Name = "null";
             String documentName = "null";
             String vSite_Path = "null";
-            String VESCAPEFILALIAS = "null";
+            String listTitle = "null";
             String SiteUrl = "'null'";
             String vDetailsValue = "";
 
-            Boolean show123 = true;
+            Boolean notHealthAlert = true;
             datetimestar = Common.GetTime();
 
             try
@@ -977,7 +977,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                VESCAPEFILALIAS = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
 
             }
             catch (Exception ex)
@@ -997,10 +997,8 @@ namespace SelviBex.ListItemEvent
             String vExtension = "";
             if (vEscapeSite_Name != "")
             {
-                String LA = listArr;
-                String L2 = listArr2;
-                String d = L2 + " " + LA;
-                if (d.Contains("Value : <div"))
+                String values = oldValue + " " + newValue;
+                if (values.Contains("Value : <div"))
                 {
 
                     if (properties.List.BaseType == SPBaseType.DocumentLibrary)
@@ -1009,7 +1007,7 @@ namespace SelviBex.ListItemEvent
                         vExtension = "Document";
                         vFile_Name = vItem_Name;
                         Burl = Aurl;
-                        vDetailsValue = "[" + listArr3 + "] Updated <SLASH_R><SLASH_N> From: " + listArr2 + " <SLASH_R><SLASH_N> To: " + listArr;
+                        vDetailsValue = "[" + column + "] Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
                     }
                     else
                     {
@@ -1019,7 +1017,7 @@ namespace SelviBex.ListItemEvent
                         Burl = vSite_Path + "/Lists/" + Burl;
                         Burl = Burl.Replace("/" + vFile_Name, "");
 
-                        vDetailsValue = "[" + listArr3 + "] Updated <SLASH_R><SLASH_N> From: " + listArr2 + " <SLASH_R><SLASH_N> To: " + listArr;
+                        vDetailsValue = "[" + column + "] Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
                     }
                 }
                 else if (!Aurl.Contains("_catalogs"))
@@ -1028,15 +1026,15 @@ namespace SelviBex.ListItemEvent
                     {
                         if (vItem_Name == "Site Content and Structure: Copy")
                         {
-                            if (listArr.Contains("Operation to Copy"))
+                            if (newValue.Contains("Operation to Copy"))
                             {
                                 vOperation = "Copied";
                                 vExtension = "Site Content and Structure";
                                 String webapp = vSite_Path;
-                                Boolean flagvalue = true;
+                                Boolean isHttp = true;
                                 if (webapp.Contains("https://"))
                                 {
-                                    flagvalue = false;
+                                    isHttp = false;
                                 }
                                 webapp = webapp.Replace("http://", "");
                                 webapp = webapp.Replace("https://", "");
@@ -1045,7 +1043,7 @@ namespace SelviBex.ListItemEvent
                                 {
                                     webapp = webapp.Substring(0, generecIndex);
                                 }
-                                if (flagvalue == true)
+                                if (isHttp == true)
                                 {
                                     webapp = "http://" + webapp;
                                 }
@@ -1053,12 +1051,12 @@ namespace SelviBex.ListItemEvent
                                 {
                                     webapp = "https://" + webapp;
                                 }
-                                listArr = listArr.Replace("Operation to Copy ", "");
-                                listArr = listArr.Replace("Operation to Move ", "");
-                                listArr = listArr.Replace("succeeded", "");
+                                newValue = newValue.Replace("Operation to Copy ", "");
+                                newValue = newValue.Replace("Operation to Move ", "");
+                                newValue = newValue.Replace("succeeded", "");
                                 
-                                int indexValue = listArr.IndexOf(" to ");
-                                string docpath = listArr;
+                                int indexValue = newValue.IndexOf(" to ");
+                                string docpath = newValue;
                                 string docSource = docpath;
                                 docpath = docpath.Remove(indexValue);
                                 docSource = docSource.Remove(0, indexValue + 4);
@@ -1087,7 +1085,7 @@ namespace SelviBex.ListItemEvent
                                 sourceUrl = sourceUrl.Replace("https://", "");
                                 sourceUrl = sourceUrl.Replace("//", "/");
                                 sourceUrl = sourceUrl.Replace("/" + vFile_Name, "");
-                                SiteUrl = (flagvalue ? "http://" : "https://") + sourceUrl;
+                                SiteUrl = (isHttp ? "http://" : "https://") + sourceUrl;
                                 docSource = docSource.Replace(siteName, "");
                                 int urlLength = vSite_Path.Length;
                                 String siteUrls = vSite_Path;
@@ -1103,14 +1101,14 @@ namespace SelviBex.ListItemEvent
                         }
                         else if (vItem_Name == "Site Content and Structure: Move")
                         {
-                            if (listArr.Contains("Operation to Move"))
+                            if (newValue.Contains("Operation to Move"))
                             {
                                 String webapp = vSite_Path;
 
-                                Boolean flagvalue = true;
+                                Boolean isHttp = true;
                                 if (webapp.Contains("https://"))
                                 {
-                                    flagvalue = false;
+                                    isHttp = false;
                                 }
 
                                 webapp = webapp.Replace("http://", "");
@@ -1121,7 +1119,7 @@ namespace SelviBex.ListItemEvent
                                 {
                                     webapp = webapp.Substring(0, generecIndex);
                                 }
-                                if (flagvalue == true)
+                                if (isHttp == true)
                                 {
 
                                     webapp = "http://" + webapp;
@@ -1132,23 +1130,23 @@ namespace SelviBex.ListItemEvent
                                 }
                                 vOperation = "Moved";
                                 vExtension = "Site Content and Structure";
-                                vFile_Name = listArr2;
+                                vFile_Name = oldValue;
                                 Burl = vSite_Path;
                                 Burl = Burl.Replace("/" + vFile_Name, "");
                                 Burl = Burl.Replace("/" + vFile_Name, "");
-                                listArr = listArr.Replace("Operation to Move ", "");
-                                listArr = listArr.Replace("Operation to Copy ", "");
-                                listArr = listArr.Replace("succeeded", "");
-                                int indexValue = listArr.IndexOf(" to ");
-                                string docpath = listArr;
+                                newValue = newValue.Replace("Operation to Move ", "");
+                                newValue = newValue.Replace("Operation to Copy ", "");
+                                newValue = newValue.Replace("succeeded", "");
+                                int indexValue = newValue.IndexOf(" to ");
+                                string docpath = newValue;
                                 string docSource = docpath;
                                 docpath = docpath.Remove(indexValue);
                                 docSource = docSource.Remove(0, indexValue + 4);
                                 vFile_Name = docpath;
                                 int indexx = vFile_Name.LastIndexOf("/");
                                 vFile_Name = vFile_Name.Remove(0, indexx + 1);
-                                listArr = listArr.Insert(indexValue, " <SLASH_R><SLASH_N>");
-                                listArr = listArr.Replace(" to ", " To: ");
+                                newValue = newValue.Insert(indexValue, " <SLASH_R><SLASH_N>");
+                                newValue = newValue.Replace(" to ", " To: ");
                                 
                                 if (docpath.IndexOf("/") == 0)
                                 {
@@ -1182,8 +1180,8 @@ namespace SelviBex.ListItemEvent
                         else if(!vItem_Name.Contains("Site Content and Structure"))
                         {
 
-                            show123 = GetData(vItem_Name);
-                            if(show123 == true)
+                            notHealthAlert = IsNotHealthAlert(vItem_Name);
+                            if(notHealthAlert == true)
                             {                                
                             if (properties.List.BaseType == SPBaseType.DocumentLibrary)
                             {
@@ -1196,16 +1194,16 @@ namespace SelviBex.ListItemEvent
                                 vExtension = "List Item";
                             }
                             vFile_Name = documentName;
-                            Burl = VESCAPEFILALIAS + "/" + documentName;
+                            Burl = listTitle + "/" + documentName;
                             Burl = vSite_Path + "/Lists/" + Burl;
                             Burl = Burl.Replace("/" + vFile_Name, "");
                                 if (properties.List.BaseType == SPBaseType.DocumentLibrary)
                                 {
-                                    vDetailsValue = "[" + listArr3 + "] Updated <SLASH_R><SLASH_N> From: " + listArr2 + " <SLASH_R><SLASH_N> To: " + listArr;
+                                    vDetailsValue = "[" + column + "] Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
                                 }
                                 else
                                 {
-                                    vDetailsValue = "[" + listArr3 + "] Updated <SLASH_R><SLASH_N> From: " + listArr2 + " <SLASH_R><SLASH_N> To: " + listArr;
+                                    vDetailsValue = "[" + column + "] Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
                                 }
                             }
                             else
@@ -1217,10 +1215,10 @@ namespace SelviBex.ListItemEvent
                     }
                     else if (properties.ListItem.FileSystemObjectType.ToString() == "File")
                     {
-                        if (listArr3 == "_CopySource")
+                        if (column == "_CopySource")
                         {
                             vFile_Name = vItem_Name;
-                            listArr = listArr.Replace("/" + vFile_Name, "");
+                            newValue = newValue.Replace("/" + vFile_Name, "");
                             String files = Aurl.Replace("/" + vFile_Name, "");
                             vDetailsValue = "[Document] Copy Updated: " + vFile_Name;
                             vOperation = "Copy Updated";
@@ -1232,7 +1230,7 @@ namespace SelviBex.ListItemEvent
                         vFile_Name = vItem_Name;
                         Burl = vSite_Path + "/" + Aurl;
                         Burl = Burl.Replace("/" + vFile_Name, "");
-                        vDetailsValue = "[" + listArr3 + "] MetaData Updated <SLASH_R><SLASH_N> From: " + listArr2 + " <SLASH_R><SLASH_N> To: " + listArr;
+                        vDetailsValue = "[" + column + "] MetaData Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
                         vOperation = "MetaData Updated";
                         vExtension = "Document";
                         }
@@ -1244,12 +1242,12 @@ namespace SelviBex.ListItemEvent
                             vExtension = "Folder";
                             Burl = vSite_Path + "/" + Burl;
                             Burl = Burl.Replace("/" + vFile_Name, "");
-                            vDetailsValue = "[" + listArr3 + "] MetaData Updated <SLASH_R><SLASH_N> From: " + listArr2 + " <SLASH_R><SLASH_N> To: " + listArr;                            
+                            vDetailsValue = "[" + column + "] MetaData Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;                            
                         
                     }
                 }
 
-                listArr = null;
+                newValue = null;
             }
 
             if (vOperation == "null" || vOperation == "")
@@ -1277,12 +1275,12 @@ namespace SelviBex.ListItemEvent
                 SiteUrl = Quote(SiteUrl);
                 if (vFile_Name != "null")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, SiteUrl);
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, SiteUrl);
                 }
             }
         }
 
-        private Boolean GetData(String str)
+        private Boolean IsNotHealthAlert(String str)
         {
             Boolean flag = true;
 
@@ -1331,14 +1329,14 @@ namespace SelviBex.ListItemEvent
             var username = "";
             var webURL = "";
             String vOperation = "";
-            var VESCAPEFILALIAS = "";
+            var listTitle = "";
             var DocName = "";
             String vFile_Name = "";
             String vEscapeSite_Name = "";
             var timestamp = "";
             String vExtension = "";
             String Burl = "";
-            var HashPath = "";
+            var displayName = "";
 
             timestamp = Common.GetTime();
 
@@ -1401,7 +1399,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                HashPath = properties.ListItem.DisplayName;
+                displayName = properties.ListItem.DisplayName;
             }
             catch (Exception ex)
             {
@@ -1410,7 +1408,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                VESCAPEFILALIAS = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
             }
             catch (Exception ex)
             {
@@ -1480,7 +1478,7 @@ namespace SelviBex.ListItemEvent
                 {
                     vOperation = "Restored";
                     vExtension = "List Item";
-                    docname = VESCAPEFILALIAS + "/" + DocumentName;
+                    docname = listTitle + "/" + DocumentName;
                     DocName = docname;
                     Burl = webURL + "/" + docpath;
                     Burl = Burl.Replace("/" + DocName, "");
@@ -1508,8 +1506,8 @@ namespace SelviBex.ListItemEvent
             String username = "";
             String webURL = "";
             String strOperation = "";
-            String HashPath = "";
-            String VESCAPEFILALIAS = "";
+            String displayName = "";
+            String listTitle = "";
             String vItem_Name = "";
             String webName = "";
             CultureInfo.CurrentCulture.ClearCachedData();
@@ -1576,7 +1574,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                HashPath = properties.ListItem.DisplayName;
+                displayName = properties.ListItem.DisplayName;
             }
             catch (Exception ex)
             {
@@ -1585,7 +1583,7 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                VESCAPEFILALIAS = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
             }
             catch (Exception ex)
             {
@@ -1650,7 +1648,7 @@ namespace SelviBex.ListItemEvent
                 else
                 {
                     Common.WriteStringToFIleWithTag(fileStream, "OPT", "Listitem Restore");
-                    DocName = VESCAPEFILALIAS + "/" + DocumentName;
+                    DocName = listTitle + "/" + DocumentName;
                     Common.WriteStringToFIleWithTag(fileStream, "BURL", DocName);
                     Common.WriteStringToFIleWithTag(fileStream, "AURL", Docpath);
                 }
@@ -1659,7 +1657,7 @@ namespace SelviBex.ListItemEvent
                 Common.WriteStringToFIleWithTag(fileStream, "SITENAME", webName);
                 Common.WriteStringToFIleWithTag(fileStream, "SURL", webURL);
                 Common.WriteStringToFIleWithTag(fileStream, "DETAILS", "");
-                Common.WriteStringToFIleWithTag(fileStream, "IP", st);
+                Common.WriteStringToFIleWithTag(fileStream, "IP", clientIP);
                 try
                 {
                     fileStream.Close();
@@ -1701,14 +1699,14 @@ namespace SelviBex.ListItemEvent
         {
             String vFile_Name = "";
             String vItemUrl = "";
-            String vComputer_Name = "";
-            String vRemote_Site_Machine = "";
+            String vPermName = "";
+            String vUserGroupName = "";
             String UserName = "";
             String datetimestar = "";
             String vEscapeSite_Name = "";
             String strOperation = "";
             String vDetailsValue = "";
-            String VESCAPEFILALIAS = "";
+            String listTitle = "";
 
             datetimestar = Common.GetTime();
 
@@ -1754,7 +1752,7 @@ namespace SelviBex.ListItemEvent
             }
             try
             {
-                VESCAPEFILALIAS = properties.ListItem.ParentList.ToString();
+                listTitle = properties.ListItem.ParentList.ToString();
             }
             catch (Exception ex)
             {
@@ -1776,7 +1774,7 @@ namespace SelviBex.ListItemEvent
                 }
                 if (vItemUrl == null)
                 {
-                    vItemUrl = vSite_Path + "/Lists/" + VESCAPEFILALIAS + "/" + vFile_Name;
+                    vItemUrl = vSite_Path + "/Lists/" + listTitle + "/" + vFile_Name;
                     int index = vItemUrl.LastIndexOf("/");
                     vItemUrl = vItemUrl.Remove(index);
                 }
@@ -1869,7 +1867,7 @@ namespace SelviBex.ListItemEvent
                 vOperation = "Check Out Discarded";
                 vExtension = "Document";
                 vDetailsValue = "[Document] Check Out Discarded: " + vFile_Name;
-                vDetailsValue = vFile_Name + " Document was discrad checked out for stop editing in  " + VESCAPEFILALIAS + " Library";
+                vDetailsValue = vFile_Name + " Document was discrad checked out for stop editing in  " + listTitle + " Library";
             }
             else if (vOperation == "Document Library Rename")
             {
@@ -1881,13 +1879,13 @@ namespace SelviBex.ListItemEvent
             {
                 vOperation = "Restored from Recyle Bin";
                 vExtension = "Document";
-                vDetailsValue = "[Document] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + VESCAPEFILALIAS;
+                vDetailsValue = "[Document] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
             }
             else if (vOperation == "Folder restore from recyle bin")
             {
                 vOperation = "Restored from Recyle Bin";
                 vExtension = "Folder";
-                vDetailsValue = "[Folder] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + VESCAPEFILALIAS;
+                vDetailsValue = "[Folder] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
             }
             else if (vOperation == "Document Added")
             {
@@ -1906,7 +1904,7 @@ namespace SelviBex.ListItemEvent
                 vListName += "/"+ "Lists";
                 vOperation = "Restored from Recyle Bin";
                 vExtension = "List Item";
-                vDetailsValue = "[List Item] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + VESCAPEFILALIAS;
+                vDetailsValue = "[List Item] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
             }
             else if (vOperation == "List Item Added")
             {
@@ -1945,7 +1943,7 @@ namespace SelviBex.ListItemEvent
             }
             try{vFile_Name = Quote(vFile_Name);}catch(Exception e) { }
             
-            docpath = vListName + "/" + VESCAPEFILALIAS;
+            docpath = vListName + "/" + listTitle;
             docpath = Quote(docpath);
             vListName = Quote(vListName);
             vOperation = "'" + vOperation + "'";                
@@ -1958,15 +1956,15 @@ namespace SelviBex.ListItemEvent
             {
                 if (strOperation == "ItemAttachmentAdded")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                 }
                 else if (strOperation == "ItemAttachmentDeleted")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                 }
                 else if (strOperation == "ItemFileMoved")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                 }
                 else if (strOperation == "ItemDeleted")
                 {
@@ -1982,7 +1980,7 @@ namespace SelviBex.ListItemEvent
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                         }
                     }
                 }
@@ -1993,22 +1991,22 @@ namespace SelviBex.ListItemEvent
                     {
                         if (Burl == null && Aurl == null)
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                         }
                     }
                     else
                     {
                         if (Burl == null && Aurl == null)
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                         }
                     }
                 }
@@ -2020,22 +2018,22 @@ namespace SelviBex.ListItemEvent
                         {
                             if (Burl == Aurl)
                             {
-                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
 
                             }
                             else
                             {
-                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                             }
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                         }
                     }
                     else
                     {
-                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                     }
                 }
                 else
@@ -2050,7 +2048,7 @@ namespace SelviBex.ListItemEvent
                     }
                     else
                     {
-                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vComputer_Name, vRemote_Site_Machine, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
                     }
                 }
 
