@@ -916,7 +916,7 @@ namespace SelviBex.ListItemEvent
             String documentName = "null";
             String vSite_Path = "null";
             String listTitle = "null";
-            String SiteUrl = "'null'";
+            String SiteUrl = "null";
             String vDetailsValue = "";
 
             Boolean notHealthAlert = true;
