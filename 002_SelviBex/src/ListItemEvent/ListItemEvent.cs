@@ -441,7 +441,7 @@ namespace SelviBex.ListItemEvent
             String vListPath = "null";
             String UserName = "null";
             String datetimestar = "";
-            String vEscapeSite_Name = "null";
+            String vSite_Name = "null";
             String vUserGroupName = "null";
             String documentName = "null";
             String vSite_Path = "null";
@@ -449,7 +449,7 @@ namespace SelviBex.ListItemEvent
             String DocName = "";
             String Docpath = "";
             String vOperation = "null";
-            String vExtension = "";
+            String vObjectType = "";
 
             datetimestar = Common.GetTime();
 
@@ -492,7 +492,7 @@ namespace SelviBex.ListItemEvent
             }
             try
             {
-                vEscapeSite_Name = properties.Web.Title.ToString();
+                vSite_Name = properties.Web.Title.ToString();
 
             }
             catch (Exception ex)
@@ -552,13 +552,13 @@ namespace SelviBex.ListItemEvent
                         if (properties.ListItem.FileSystemObjectType.ToString() == "File")
                         {
                             vOperation = "Renamed" ;
-                            vExtension = "Document";
+                            vObjectType = "Document";
                             Details = "[Document] Renamed:<SLASH_R><SLASH_N> From: " + GetDocName(DocName) + "<SLASH_R><SLASH_N> TO: " + GetDocName(Docpath);
                         }
                         else
                         {
                             vOperation = "Renamed";
-                            vExtension = "Folder";
+                            vObjectType = "Folder";
                             Details = "[Folder] Renamed:<SLASH_R><SLASH_N> From: " + GetDocName(DocName) + "<SLASH_R><SLASH_N> TO: " + GetDocName(Docpath);
                         }
 
@@ -568,13 +568,13 @@ namespace SelviBex.ListItemEvent
                         if (properties.ListItem.FileSystemObjectType.ToString() == "File")
                         {
                             vOperation = "Updated";
-                            vExtension = "Document";
+                            vObjectType = "Document";
                             Details = "[Document] Updated: " + vFile_Name;
                         }
                         else
                         {
                             vOperation = "Updated";
-                            vExtension = "Folder";
+                            vObjectType = "Folder";
                             Details = "[Folder] Updated: " + vFile_Name;
                         }
 
@@ -586,7 +586,7 @@ namespace SelviBex.ListItemEvent
             else
             {
                 vOperation = "Updated";
-                vExtension = "List Item";
+                vObjectType = "List Item";
                 DocName = listTitle + "/" + documentName;
                 vFile_Name = documentName;
                 vListPath = vSite_Path + "/" + listTitle;
@@ -596,13 +596,13 @@ namespace SelviBex.ListItemEvent
             vOperation = Quote(vOperation);
             vFile_Name = Quote(vFile_Name);
             vListPath = Quote(vListPath);
-            vExtension = Quote(vExtension);
+            vObjectType = Quote(vObjectType);
             if (Details != null)
             {
                 Details = Quote(Details);
             }
             vSite_Path = Quote(vSite_Path);
-            Common.AddDataInTableSP_AUDIT0(vFile_Name, vListPath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, Details, "'null'");
+            Common.AddDataInTableSP_AUDIT0(vFile_Name, vListPath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, Details, "'null'");
         }
 
         private void LogListEventRenameProperties(SPItemEventProperties properties)
@@ -781,13 +781,13 @@ namespace SelviBex.ListItemEvent
             String vUserGroupName = "null";
             String UserName = "null";
             String datetimestar = "";
-            String vEscapeSite_Name = "null";
+            String vSite_Name = "null";
             String documentName = "null";
             String vSite_Path = "null";
             String listTitle = "null";
             String SiteUrl = "null";
             String vDetailsValue = "null";
-            String vExtension = "";
+            String vObjectType = "";
 
             datetimestar = Common.GetTime();
 
@@ -809,7 +809,7 @@ namespace SelviBex.ListItemEvent
             }
             try
             {
-                vEscapeSite_Name = properties.Web.Title.ToString();
+                vSite_Name = properties.Web.Title.ToString();
             }
             catch (Exception ex)
             {
@@ -872,7 +872,7 @@ namespace SelviBex.ListItemEvent
                     String files = Aurl.Replace("/" + vFile_Name, "");
                     vDetailsValue = "[Document] Copy Updated: " + vFile_Name;
                     vOperation = "Copy Updated";
-                    vExtension = "Document";
+                    vObjectType = "Document";
                     Burl = vSite_Path + "/" + files;
                 }
             }
@@ -896,11 +896,11 @@ namespace SelviBex.ListItemEvent
             }
 
             vSite_Path = Quote(vSite_Path);
-            vExtension = Quote(vExtension);
+            vObjectType = Quote(vObjectType);
             SiteUrl = "'" + SiteUrl + "'";
             if (vFile_Name != "null")
             {
-                Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, SiteUrl);
+                Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, SiteUrl);
             }
         }
 
@@ -912,7 +912,7 @@ namespace SelviBex.ListItemEvent
             String vUserGroupName = "null";
             String UserName = "null";
             String datetimestar = "";
-            String vEscapeSite_Name = "null";
+            String vSite_Name = "null";
             String documentName = "null";
             String vSite_Path = "null";
             String listTitle = "null";
@@ -941,7 +941,7 @@ namespace SelviBex.ListItemEvent
             }
             try
             {
-                vEscapeSite_Name = properties.Web.Title.ToString();
+                vSite_Name = properties.Web.Title.ToString();
             }
             catch (Exception ex)
             {
@@ -994,8 +994,8 @@ namespace SelviBex.ListItemEvent
 
             }
             String vOperation = "";
-            String vExtension = "";
-            if (vEscapeSite_Name != "")
+            String vObjectType = "";
+            if (vSite_Name != "")
             {
                 String values = oldValue + " " + newValue;
                 if (values.Contains("Value : <div"))
@@ -1004,7 +1004,7 @@ namespace SelviBex.ListItemEvent
                     if (properties.List.BaseType == SPBaseType.DocumentLibrary)
                     {
                         vOperation = "Updated";
-                        vExtension = "Document";
+                        vObjectType = "Document";
                         vFile_Name = vItem_Name;
                         Burl = Aurl;
                         vDetailsValue = "[" + column + "] Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
@@ -1012,7 +1012,7 @@ namespace SelviBex.ListItemEvent
                     else
                     {
                         vOperation = "Updated";
-                        vExtension = "List Item";
+                        vObjectType = "List Item";
                         vFile_Name = documentName;
                         Burl = vSite_Path + "/Lists/" + Burl;
                         Burl = Burl.Replace("/" + vFile_Name, "");
@@ -1029,7 +1029,7 @@ namespace SelviBex.ListItemEvent
                             if (newValue.Contains("Operation to Copy"))
                             {
                                 vOperation = "Copied";
-                                vExtension = "Site Content and Structure";
+                                vObjectType = "Site Content and Structure";
                                 String webapp = vSite_Path;
                                 Boolean isHttp = true;
                                 if (webapp.Contains("https://"))
@@ -1129,7 +1129,7 @@ namespace SelviBex.ListItemEvent
                                     webapp = "https://" + webapp;
                                 }
                                 vOperation = "Moved";
-                                vExtension = "Site Content and Structure";
+                                vObjectType = "Site Content and Structure";
                                 vFile_Name = oldValue;
                                 Burl = vSite_Path;
                                 Burl = Burl.Replace("/" + vFile_Name, "");
@@ -1186,12 +1186,12 @@ namespace SelviBex.ListItemEvent
                             if (properties.List.BaseType == SPBaseType.DocumentLibrary)
                             {
                                 vOperation = "Updated";
-                                vExtension = "Document";
+                                vObjectType = "Document";
                             }
                             else
                             {
                                 vOperation = "Updated";
-                                vExtension = "List Item";
+                                vObjectType = "List Item";
                             }
                             vFile_Name = documentName;
                             Burl = listTitle + "/" + documentName;
@@ -1222,7 +1222,7 @@ namespace SelviBex.ListItemEvent
                             String files = Aurl.Replace("/" + vFile_Name, "");
                             vDetailsValue = "[Document] Copy Updated: " + vFile_Name;
                             vOperation = "Copy Updated";
-                            vExtension = "Document";
+                            vObjectType = "Document";
                             Burl = vSite_Path + "/" + files;
                         }
                         else
@@ -1232,14 +1232,14 @@ namespace SelviBex.ListItemEvent
                         Burl = Burl.Replace("/" + vFile_Name, "");
                         vDetailsValue = "[" + column + "] MetaData Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;
                         vOperation = "MetaData Updated";
-                        vExtension = "Document";
+                        vObjectType = "Document";
                         }
                     }
                     else if (properties.ListItem.FileSystemObjectType.ToString() == "Folder")
                     {
                             vFile_Name = vItem_Name;
                             vOperation = "MetaData Updated";
-                            vExtension = "Folder";
+                            vObjectType = "Folder";
                             Burl = vSite_Path + "/" + Burl;
                             Burl = Burl.Replace("/" + vFile_Name, "");
                             vDetailsValue = "[" + column + "] MetaData Updated <SLASH_R><SLASH_N> From: " + oldValue + " <SLASH_R><SLASH_N> To: " + newValue;                            
@@ -1271,11 +1271,11 @@ namespace SelviBex.ListItemEvent
                 }
 
                 vSite_Path = Quote(vSite_Path);
-                vExtension = Quote(vExtension);
+                vObjectType = Quote(vObjectType);
                 SiteUrl = Quote(SiteUrl);
                 if (vFile_Name != "null")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, SiteUrl);
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, Burl, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, SiteUrl);
                 }
             }
         }
@@ -1332,9 +1332,9 @@ namespace SelviBex.ListItemEvent
             var listTitle = "";
             var DocName = "";
             String vFile_Name = "";
-            String vEscapeSite_Name = "";
+            String vSite_Name = "";
             var timestamp = "";
-            String vExtension = "";
+            String vObjectType = "";
             String Burl = "";
             var displayName = "";
 
@@ -1426,14 +1426,14 @@ namespace SelviBex.ListItemEvent
 
             try
             {
-                vEscapeSite_Name = properties.Web.Title.ToString();
+                vSite_Name = properties.Web.Title.ToString();
             }
             catch (Exception ex)
             {
 
             }
 
-            if (vEscapeSite_Name != "")
+            if (vSite_Name != "")
             {
                 if (properties.List.BaseType == SPBaseType.DocumentLibrary)
                 {
@@ -1444,13 +1444,13 @@ namespace SelviBex.ListItemEvent
                             if (properties.ListItem.FileSystemObjectType.ToString() == "File")
                             {
                                 vOperation = "Restored";
-                                vExtension = "Document";
+                                vObjectType = "Document";
                                 vFile_Name = "[Document] Restored: " + DocName;
                             }
                             else
                             {
                                 vOperation = "Restored";
-                                vExtension = "Folder";
+                                vObjectType = "Folder";
                                 vFile_Name = "[Folder] Restored: " + DocName;
                             }
 
@@ -1460,13 +1460,13 @@ namespace SelviBex.ListItemEvent
                             if (properties.ListItem.FileSystemObjectType.ToString() == "File")
                             {
                                 vOperation = "Updated";
-                                vExtension = "Document";
+                                vObjectType = "Document";
                                 vFile_Name = "[Document] Updated: " + DocName;
                             }
                             else
                             {
                                 vOperation = "Updated";
-                                vExtension = "Folder";
+                                vObjectType = "Folder";
                                 vFile_Name = "[Folder] Updated: " + DocName;
                             }
                         }
@@ -1477,7 +1477,7 @@ namespace SelviBex.ListItemEvent
                 else
                 {
                     vOperation = "Restored";
-                    vExtension = "List Item";
+                    vObjectType = "List Item";
                     docname = listTitle + "/" + DocumentName;
                     DocName = docname;
                     Burl = webURL + "/" + docpath;
@@ -1490,11 +1490,11 @@ namespace SelviBex.ListItemEvent
                 username = Quote(username);
                 webURL = Quote(webURL);
                 vFile_Name = Quote(vFile_Name);
-                vExtension = Quote(vExtension);
+                vObjectType = Quote(vObjectType);
                 vOperation = Quote(vOperation);
 
 
-                Common.AddDataInTableSP_AUDIT0(DocName, Burl, "", "", username, timestamp, vEscapeSite_Name, webURL, vOperation, vExtension, vFile_Name, "'null'");
+                Common.AddDataInTableSP_AUDIT0(DocName, Burl, "", "", username, timestamp, vSite_Name, webURL, vOperation, vObjectType, vFile_Name, "'null'");
             }
         }
 
@@ -1703,7 +1703,7 @@ namespace SelviBex.ListItemEvent
             String vUserGroupName = "";
             String UserName = "";
             String datetimestar = "";
-            String vEscapeSite_Name = "";
+            String vSite_Name = "";
             String strOperation = "";
             String vDetailsValue = "";
             String listTitle = "";
@@ -1713,7 +1713,7 @@ namespace SelviBex.ListItemEvent
              String Burl = "";
             String Aurl = "";
             String docpath = "";
-            String vExtension = "";
+            String vObjectType = "";
             String documentName = ""; 
             String vSite_Path = "";
             String vListName = "";
@@ -1796,7 +1796,7 @@ namespace SelviBex.ListItemEvent
             
             try
             {
-                vEscapeSite_Name = properties.Web.Title.ToString();
+                vSite_Name = properties.Web.Title.ToString();
             }
             catch (Exception ex)
             {
@@ -1819,14 +1819,14 @@ namespace SelviBex.ListItemEvent
             if (vOperation == "Attachment Add")
             {
                 vOperation = "Attachment Added";
-                vExtension = "List Item";
+                vObjectType = "List Item";
                 
                 vDetailsValue = "[List Item] Attachment Added: " + url;
             }
             else if (vOperation == "Attachment Delete")
             {
                 vOperation = "Attachment Deleted";
-                vExtension = "List Item";
+                vObjectType = "List Item";
                 url = Burl;
                 int docsindex = url.LastIndexOf("/");
                 url = url.Remove(0, docsindex + 1);
@@ -1841,69 +1841,69 @@ namespace SelviBex.ListItemEvent
                     vItemUrl = vSite_Path + vFile_Name;
                 }
                 vOperation = "Moved";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Moved <SLASH_R><SLASH_N> From: "+ Burl+ "<SLASH_R><SLASH_N> To: " + Aurl ;
             }
             else if (vOperation == "Folder Moved")
             {
                 vOperation = "Moved";
-                vExtension = "Folder";
+                vObjectType = "Folder";
                 vDetailsValue = "[Folder] Moved <SLASH_R><SLASH_N> From: " + Burl + "<SLASH_R><SLASH_N> To: " + Aurl;
             }
             else if (vOperation == "Document Checked Out")
             {
                 vOperation = "Checked Out";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Checked Out: " + vFile_Name;
             }
             else if (vOperation == "Document Checked In")
             {
                 vOperation = "Checked In";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Checked In: " + vFile_Name;
             }
             else if (vOperation == "Discard Document Check Out")
             {
                 vOperation = "Check Out Discarded";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Check Out Discarded: " + vFile_Name;
                 vDetailsValue = vFile_Name + " Document was discrad checked out for stop editing in  " + listTitle + " Library";
             }
             else if (vOperation == "Document Library Rename")
             {
                 vOperation = "Renamed";
-                vExtension = "Document Library";
+                vObjectType = "Document Library";
                 vDetailsValue = "[Document Library] Renamed: " + vFile_Name;
             }
             else if (vOperation == "Document restore from recyle bin")
             {
                 vOperation = "Restored from Recyle Bin";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
             }
             else if (vOperation == "Folder restore from recyle bin")
             {
                 vOperation = "Restored from Recyle Bin";
-                vExtension = "Folder";
+                vObjectType = "Folder";
                 vDetailsValue = "[Folder] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
             }
             else if (vOperation == "Document Added")
             {
                 vOperation = "Added";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Added: " + vFile_Name;
             }
             else if (vOperation == "Folder Added")
             {
                 vOperation = "Added";
-                vExtension = "Folder";
+                vObjectType = "Folder";
                 vDetailsValue = "[Folder] Added: " + vFile_Name;
             }
             else if (vOperation == "ListItem restore from recyle bin")
             {
                 vListName += "/"+ "Lists";
                 vOperation = "Restored from Recyle Bin";
-                vExtension = "List Item";
+                vObjectType = "List Item";
                 vDetailsValue = "[List Item] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
             }
             else if (vOperation == "List Item Added")
@@ -1915,19 +1915,19 @@ namespace SelviBex.ListItemEvent
                 vListName += "/" + "Lists";
                 
                 vOperation = "Added";
-                vExtension = "List Item";
+                vObjectType = "List Item";
                 vDetailsValue = "[List Item] Added: " + vFile_Name;
             }
             else if (vOperation == "Document Update")
             {
                 vOperation = "Updated";
-                vExtension = "Document";
+                vObjectType = "Document";
                 vDetailsValue = "[Document] Updated: " + vFile_Name;
             }
             else if (vOperation == "Folder Update")
             {
                 vOperation = "Updated";
-                vExtension = "Folder";
+                vObjectType = "Folder";
                 vDetailsValue = "[Folder] Updated: " + vFile_Name;
             }
             else if (vOperation == "Listitem Updated")
@@ -1938,7 +1938,7 @@ namespace SelviBex.ListItemEvent
                 }
                 vListName += "/" + "Lists";
                 vOperation = "Updated";
-                vExtension = "List Item";
+                vObjectType = "List Item";
                 vDetailsValue = "[List Item] Updated: " + vFile_Name;
             }
             try{vFile_Name = Quote(vFile_Name);}catch(Exception e) { }
@@ -1949,22 +1949,22 @@ namespace SelviBex.ListItemEvent
             vOperation = "'" + vOperation + "'";                
             vItemUrl = Quote(vItemUrl);
             vDetailsValue = Quote(vDetailsValue);
-            vExtension = Quote(vExtension);
+            vObjectType = Quote(vObjectType);
             vSite_Path = Quote(vSite_Path);
 
-            if (vEscapeSite_Name != "")
+            if (vSite_Name != "")
             {
                 if (strOperation == "ItemAttachmentAdded")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                 }
                 else if (strOperation == "ItemAttachmentDeleted")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, vItemUrl, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                 }
                 else if (strOperation == "ItemFileMoved")
                 {
-                    Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                    Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                 }
                 else if (strOperation == "ItemDeleted")
                 {
@@ -1980,7 +1980,7 @@ namespace SelviBex.ListItemEvent
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                         }
                     }
                 }
@@ -1991,22 +1991,22 @@ namespace SelviBex.ListItemEvent
                     {
                         if (Burl == null && Aurl == null)
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                         }
                     }
                     else
                     {
                         if (Burl == null && Aurl == null)
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                         }
                     }
                 }
@@ -2018,22 +2018,22 @@ namespace SelviBex.ListItemEvent
                         {
                             if (Burl == Aurl)
                             {
-                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
 
                             }
                             else
                             {
-                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                                Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                             }
                         }
                         else
                         {
-                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                            Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                         }
                     }
                     else
                     {
-                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                     }
                 }
                 else
@@ -2048,7 +2048,7 @@ namespace SelviBex.ListItemEvent
                     }
                     else
                     {
-                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vEscapeSite_Name, vSite_Path, vOperation, vExtension, vDetailsValue, "'null'");
+                        Common.AddDataInTableSP_AUDIT0(vFile_Name, docpath, vPermName, vUserGroupName, UserName, datetimestar, vSite_Name, vSite_Path, vOperation, vObjectType, vDetailsValue, "'null'");
                     }
                 }
 
