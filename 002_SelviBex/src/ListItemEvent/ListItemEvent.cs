@@ -45,7 +45,7 @@ namespace SelviBex.ListItemEvent
             {
             }
             IEnumerator eAfter = properties.AfterProperties.GetEnumerator();
-            ArrayList listPr = new ArrayList();
+            ArrayList newVal = new ArrayList();
             ArrayList listProperties = new ArrayList();
             ArrayList oldVal = new ArrayList();
             bool haverestore = false;
@@ -61,7 +61,7 @@ namespace SelviBex.ListItemEvent
                         
                             if (entryAfter.Value.ToString() != "")
                             {
-                                listPr.Add(entryAfter.Value.ToString());
+                                newVal.Add(entryAfter.Value.ToString());
                                 listProperties.Add(entryAfter.Key.ToString());
                             }
                     }
@@ -70,7 +70,7 @@ namespace SelviBex.ListItemEvent
                         haveDocstore = true;
                         if (entryAfter.Value.ToString() != "")
                         {
-                            listPr.Add(entryAfter.Value.ToString());
+                            newVal.Add(entryAfter.Value.ToString());
                             listProperties.Add(entryAfter.Key.ToString());
                         }
                     }
@@ -78,7 +78,7 @@ namespace SelviBex.ListItemEvent
                     {
                         if (entryAfter.Value.ToString() != "")
                         {
-                            listPr.Add(entryAfter.Value.ToString());
+                            newVal.Add(entryAfter.Value.ToString());
                             listProperties.Add(entryAfter.Key.ToString());
                         }
                     }
@@ -88,7 +88,7 @@ namespace SelviBex.ListItemEvent
                     
                         if (!entryAfter.Key.ToString().Contains("wic") && !entryAfter.Key.ToString().Contains("ContentTypeId") && entryAfter.Value.ToString() != "")
                         {
-                            listPr.Add(entryAfter.Value.ToString());
+                            newVal.Add(entryAfter.Value.ToString());
                             listProperties.Add(entryAfter.Key.ToString());
 
                         }
@@ -96,7 +96,7 @@ namespace SelviBex.ListItemEvent
                 }
 
             }
-            if (listPr.Count > 0)
+            if (newVal.Count > 0)
             {
                 String updateColumn = listProperties[0].ToString();
                 if (properties.List.BaseType != SPBaseType.DocumentLibrary)
@@ -143,11 +143,11 @@ namespace SelviBex.ListItemEvent
                     else
                     {
 
-                        for (int i = 0; i < listPr.Count; i++)
+                        for (int i = 0; i < newVal.Count; i++)
                         {
                             try
                             {
-                                string ss = oldVal[i].ToString();
+                                string oldValue = oldVal[i].ToString();
 
                             }
                             catch (Exception ex)
@@ -159,7 +159,7 @@ namespace SelviBex.ListItemEvent
                 }
             }
 
-            if (listPr.Count == 0)
+            if (newVal.Count == 0)
             {
                 LogListEvent(properties);
             }
@@ -167,19 +167,19 @@ namespace SelviBex.ListItemEvent
             {
                 if (oldVal.Count > 0)
                 {
-                    for (int j = 0; j < listPr.Count; j++)
+                    for (int j = 0; j < newVal.Count; j++)
                     {
 
-                        if (listPr[j].ToString() == oldVal[j].ToString())
+                        if (newVal[j].ToString() == oldVal[j].ToString())
                         {
                             if (listProperties[j].ToString() == "_CopySource")
                             {
-                                logCopyUpdate(properties, listPr[j].ToString(), oldVal[j].ToString(), listProperties[j].ToString()); ;
+                                logCopyUpdate(properties, newVal[j].ToString(), oldVal[j].ToString(), listProperties[j].ToString()); ;
                             }
                         }
                         else
                         {
-                            LogListUpdateProperties(properties, listPr[j].ToString(), oldVal[j].ToString(),listProperties[j].ToString());
+                            LogListUpdateProperties(properties, newVal[j].ToString(), oldVal[j].ToString(),listProperties[j].ToString());
                         }
 
                     }
@@ -385,9 +385,9 @@ namespace SelviBex.ListItemEvent
 
         public override void ItemFileMoved(SPItemEventProperties properties)
         {
-            String str2 = GetFileName(properties.AfterUrl.ToString());
-            String str = GetFileName(properties.BeforeUrl.ToString());
-            if (str2 == str)
+            String afterFileName = GetFileName(properties.AfterUrl.ToString());
+            String beforeFileName = GetFileName(properties.BeforeUrl.ToString());
+            if (afterFileName == beforeFileName)
             {
                 LogListEvent(properties);
             }
@@ -620,8 +620,8 @@ namespace SelviBex.ListItemEvent
             string vMonth = System.DateTime.Now.Month.ToString();
             string vDay = System.DateTime.Now.Day.ToString();
             string vHour = System.DateTime.Now.ToString(" HH:mm:ss");
-            string vLog_File_Name = vMonth + "/" + vDay + "/" + vYear + vHour;
-            string vLog_File_Path = Common.CreateFilePath(vLog_File_Name);
+            string vLog_Time = vMonth + "/" + vDay + "/" + vYear + vHour;
+            string vLog_File_Path = Common.CreateFilePath(vLog_Time);
 
             try
             {
@@ -766,7 +766,7 @@ namespace SelviBex.ListItemEvent
                 Common.WriteStringToFIleWithTag(fileStream, "AURL", Docpath);
             }
             Common.WriteStringToFIleWithTag(fileStream, "UN", username);
-            Common.WriteStringToFIleWithTag(fileStream, "TIME", vLog_File_Name);
+            Common.WriteStringToFIleWithTag(fileStream, "TIME", vLog_Time);
             Common.WriteStringToFIleWithTag(fileStream, "SITENAME", webName);
             Common.WriteStringToFIleWithTag(fileStream, "SURL", webURL);
             Common.WriteStringToFIleWithTag(fileStream, "DETAILS", Details);
@@ -869,11 +869,11 @@ namespace SelviBex.ListItemEvent
                 {
                     vFile_Name = vItem_Name;
                     newValue = newValue.Replace("/" + vFile_Name, "");
-                    String files = Aurl.Replace("/" + vFile_Name, "");
+                    String folderUrl = Aurl.Replace("/" + vFile_Name, "");
                     vDetailsValue = "[Document] Copy Updated: " + vFile_Name;
                     vOperation = "Copy Updated";
                     vObjectType = "Document";
-                    Burl = vSite_Path + "/" + files;
+                    Burl = vSite_Path + "/" + folderUrl;
                 }
             }
             if (vOperation == "null" || vOperation == "")
@@ -1057,9 +1057,9 @@ namespace SelviBex.ListItemEvent
                                 
                                 int indexValue = newValue.IndexOf(" to ");
                                 string docpath = newValue;
-                                string docSource = docpath;
+                                string docTarget = docpath;
                                 docpath = docpath.Remove(indexValue);
-                                docSource = docSource.Remove(0, indexValue + 4);
+                                docTarget = docTarget.Remove(0, indexValue + 4);
                                 vFile_Name = docpath;
                                 int indexx = vFile_Name.LastIndexOf("/");
                                 vFile_Name = vFile_Name.Remove(0, indexx + 1);
@@ -1086,15 +1086,15 @@ namespace SelviBex.ListItemEvent
                                 sourceUrl = sourceUrl.Replace("//", "/");
                                 sourceUrl = sourceUrl.Replace("/" + vFile_Name, "");
                                 SiteUrl = (isHttp ? "http://" : "https://") + sourceUrl;
-                                docSource = docSource.Replace(siteName, "");
+                                docTarget = docTarget.Replace(siteName, "");
                                 int urlLength = vSite_Path.Length;
                                 String siteUrls = vSite_Path;
                                 if (vSite_Path.LastIndexOf("/") == vSite_Path.Length - 1)
                                 {
                                     siteUrls = siteUrls.Substring(0, urlLength - 1);
                                 }
-                                docSource = docSource.Replace("//", "/");
-                                Burl = siteUrls + docSource;
+                                docTarget = docTarget.Replace("//", "/");
+                                Burl = siteUrls + docTarget;
                                 Burl = Burl.Replace("/" + vFile_Name, "");
                                 vDetailsValue = "[" + vFile_Name + "] Copied <SLASH_R><SLASH_N> From: " + SiteUrl + "<SLASH_R><SLASH_N> To: " + Burl;
                             }
@@ -1139,9 +1139,9 @@ namespace SelviBex.ListItemEvent
                                 newValue = newValue.Replace("succeeded", "");
                                 int indexValue = newValue.IndexOf(" to ");
                                 string docpath = newValue;
-                                string docSource = docpath;
+                                string docTarget = docpath;
                                 docpath = docpath.Remove(indexValue);
-                                docSource = docSource.Remove(0, indexValue + 4);
+                                docTarget = docTarget.Remove(0, indexValue + 4);
                                 vFile_Name = docpath;
                                 int indexx = vFile_Name.LastIndexOf("/");
                                 vFile_Name = vFile_Name.Remove(0, indexx + 1);
@@ -1164,15 +1164,15 @@ namespace SelviBex.ListItemEvent
                                     siteName = siteName.Remove(0, genericIndex + 1);
                                     docpath = docpath.Replace(siteName, "");
                                 }
-                                docSource = docSource.Replace(siteName, "");
+                                docTarget = docTarget.Replace(siteName, "");
                                 int urlLength = vSite_Path.Length;
                                 String siteUrls = vSite_Path;
                                 if (vSite_Path.LastIndexOf("/") == vSite_Path.Length - 1)
                                 {
                                     siteUrls = siteUrls.Substring(0, urlLength - 1);
                                 }
-                                docSource = docSource.Replace("//", "/");
-                                Burl = siteUrls + docSource;
+                                docTarget = docTarget.Replace("//", "/");
+                                Burl = siteUrls + docTarget;
                                 Burl = Burl.Replace("/" + vFile_Name, "");
                                 vDetailsValue = "[" + vFile_Name + "] Moved <SLASH_R><SLASH_N> From: " + SiteUrl + "<SLASH_R><SLASH_N> To: " + Burl;
                             }
@@ -1219,11 +1219,11 @@ namespace SelviBex.ListItemEvent
                         {
                             vFile_Name = vItem_Name;
                             newValue = newValue.Replace("/" + vFile_Name, "");
-                            String files = Aurl.Replace("/" + vFile_Name, "");
+                            String folderUrl = Aurl.Replace("/" + vFile_Name, "");
                             vDetailsValue = "[Document] Copy Updated: " + vFile_Name;
                             vOperation = "Copy Updated";
                             vObjectType = "Document";
-                            Burl = vSite_Path + "/" + files;
+                            Burl = vSite_Path + "/" + folderUrl;
                         }
                         else
                         {
@@ -1331,7 +1331,7 @@ namespace SelviBex.ListItemEvent
             String vOperation = "";
             var listTitle = "";
             var DocName = "";
-            String vFile_Name = "";
+            String vDetailsValue = "";
             String vSite_Name = "";
             var timestamp = "";
             String vObjectType = "";
@@ -1445,13 +1445,13 @@ namespace SelviBex.ListItemEvent
                             {
                                 vOperation = "Restored";
                                 vObjectType = "Document";
-                                vFile_Name = "[Document] Restored: " + DocName;
+                                vDetailsValue = "[Document] Restored: " + DocName;
                             }
                             else
                             {
                                 vOperation = "Restored";
                                 vObjectType = "Folder";
-                                vFile_Name = "[Folder] Restored: " + DocName;
+                                vDetailsValue = "[Folder] Restored: " + DocName;
                             }
 
                         }
@@ -1461,13 +1461,13 @@ namespace SelviBex.ListItemEvent
                             {
                                 vOperation = "Updated";
                                 vObjectType = "Document";
-                                vFile_Name = "[Document] Updated: " + DocName;
+                                vDetailsValue = "[Document] Updated: " + DocName;
                             }
                             else
                             {
                                 vOperation = "Updated";
                                 vObjectType = "Folder";
-                                vFile_Name = "[Folder] Updated: " + DocName;
+                                vDetailsValue = "[Folder] Updated: " + DocName;
                             }
                         }
                     }
@@ -1482,19 +1482,19 @@ namespace SelviBex.ListItemEvent
                     DocName = docname;
                     Burl = webURL + "/" + docpath;
                     Burl = Burl.Replace("/" + DocName, "");
-                    vFile_Name = "[List Item] Restored: " + DocName;
+                    vDetailsValue = "[List Item] Restored: " + DocName;
                 }
 
                 DocName = Quote(DocName);
                 Burl = Quote(Burl);
                 username = Quote(username);
                 webURL = Quote(webURL);
-                vFile_Name = Quote(vFile_Name);
+                vDetailsValue = Quote(vDetailsValue);
                 vObjectType = Quote(vObjectType);
                 vOperation = Quote(vOperation);
 
 
-                Common.AddDataInTableSP_AUDIT0(DocName, Burl, "", "", username, timestamp, vSite_Name, webURL, vOperation, vObjectType, vFile_Name, "'null'");
+                Common.AddDataInTableSP_AUDIT0(DocName, Burl, "", "", username, timestamp, vSite_Name, webURL, vOperation, vObjectType, vDetailsValue, "'null'");
             }
         }
 
@@ -1515,8 +1515,8 @@ namespace SelviBex.ListItemEvent
             string vMonth = System.DateTime.Now.Month.ToString();
             string vDay = System.DateTime.Now.Day.ToString();
             string vHour = System.DateTime.Now.ToString(" HH:mm:ss");
-            string vLog_File_Name = vMonth + "/" + vDay + "/" + vYear + vHour;
-            string vLog_File_Path = Common.CreateFilePath(vLog_File_Name);
+            string vLog_Time = vMonth + "/" + vDay + "/" + vYear + vHour;
+            string vLog_File_Path = Common.CreateFilePath(vLog_Time);
 
             try
             {
@@ -1653,7 +1653,7 @@ namespace SelviBex.ListItemEvent
                     Common.WriteStringToFIleWithTag(fileStream, "AURL", Docpath);
                 }
                 Common.WriteStringToFIleWithTag(fileStream, "UN", username);
-                Common.WriteStringToFIleWithTag(fileStream, "TIME", vLog_File_Name);
+                Common.WriteStringToFIleWithTag(fileStream, "TIME", vLog_Time);
                 Common.WriteStringToFIleWithTag(fileStream, "SITENAME", webName);
                 Common.WriteStringToFIleWithTag(fileStream, "SURL", webURL);
                 Common.WriteStringToFIleWithTag(fileStream, "DETAILS", "");
@@ -1716,7 +1716,7 @@ namespace SelviBex.ListItemEvent
             String vObjectType = "";
             String documentName = ""; 
             String vSite_Path = "";
-            String vListName = "";
+            String vListParentUrl = "";
             try
             {
                 Burl = properties.BeforeUrl;
@@ -1761,7 +1761,7 @@ namespace SelviBex.ListItemEvent
             try
             {
                 vSite_Path = properties.WebUrl;
-                vListName = vSite_Path;
+                vListParentUrl = vSite_Path;
             }
             catch (Exception ex)
             {}
@@ -1901,7 +1901,7 @@ namespace SelviBex.ListItemEvent
             }
             else if (vOperation == "ListItem restore from recyle bin")
             {
-                vListName += "/"+ "Lists";
+                vListParentUrl += "/"+ "Lists";
                 vOperation = "Restored from Recyle Bin";
                 vObjectType = "List Item";
                 vDetailsValue = "[List Item] Restored <SLASH_R><SLASH_N> From: Recyle bin <SLASH_R><SLASH_N> To: " + listTitle;
@@ -1912,7 +1912,7 @@ namespace SelviBex.ListItemEvent
                 {
                     vFile_Name = documentName;
                 }
-                vListName += "/" + "Lists";
+                vListParentUrl += "/" + "Lists";
                 
                 vOperation = "Added";
                 vObjectType = "List Item";
@@ -1936,16 +1936,16 @@ namespace SelviBex.ListItemEvent
                 {
                     vFile_Name = documentName;
                 }
-                vListName += "/" + "Lists";
+                vListParentUrl += "/" + "Lists";
                 vOperation = "Updated";
                 vObjectType = "List Item";
                 vDetailsValue = "[List Item] Updated: " + vFile_Name;
             }
             try{vFile_Name = Quote(vFile_Name);}catch(Exception e) { }
             
-            docpath = vListName + "/" + listTitle;
+            docpath = vListParentUrl + "/" + listTitle;
             docpath = Quote(docpath);
-            vListName = Quote(vListName);
+            vListParentUrl = Quote(vListParentUrl);
             vOperation = "'" + vOperation + "'";                
             vItemUrl = Quote(vItemUrl);
             vDetailsValue = Quote(vDetailsValue);
