@@ -110,7 +110,7 @@ namespace SelviBex.ListEvent
             try
             {
                // This para to keep eye on properties obj is not null if where update is performed as properties is null.
-                string strListId = properties.List.BaseType.ToString(); 
+                string strBaseType = properties.List.BaseType.ToString(); 
                 
                 LogListProperties(properties);
             }

@@ -183,7 +183,7 @@ namespace SelviBex.WebEvents
 
             try
             {
-                string sOtherData = properties.RedirectUrl.ToString();
+                string sRedirectUrl = properties.RedirectUrl.ToString();
             }
             catch (Exception)
             { }
@@ -347,16 +347,16 @@ namespace SelviBex.WebEvents
             
             System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
 
-            string m, d, t, strTime;
+            string m, d, t, y;
             System.IO.StreamWriter logStream;
             string strFilePath;
-            strTime = DateTime.Now.Year.ToString();
+            y = DateTime.Now.Year.ToString();
             m = DateTime.Now.Month.ToString();
 
             d = DateTime.Now.Day.ToString();
 
             t = DateTime.Now.ToString(" HH:mm:ss");
-            dateValue = m + "/" + d + "/" + strTime + t;
+            dateValue = m + "/" + d + "/" + y + t;
             strFilePath = Common.CreateFilePath(dateValue);
 
             logStream = new System.IO.StreamWriter(strFilePath, true, System.Text.Encoding.Unicode);
@@ -420,7 +420,7 @@ namespace SelviBex.WebEvents
 
             try
             {
-                string sOtherData = properties.RedirectUrl.ToString();
+                string sRedirectUrl = properties.RedirectUrl.ToString();
             }
             catch (Exception)
             { }
